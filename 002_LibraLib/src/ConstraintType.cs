@@ -1,0 +1,14 @@
+namespace LibraLib
+{
+    /// <summary>
+    /// Kinds of geometric rule applied to bars. Undefined marks a choice not yet made.
+    /// </summary>
+    public enum ConstraintType 
+    { 
+        BoundedBarLengths,
+        PredefinedBars,
+        EqualBarLengths,
+        BarAngles,
+        Undefined 
+    }
+}
