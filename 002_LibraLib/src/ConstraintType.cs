@@ -9,6 +9,8 @@ namespace LibraLib
         PredefinedBars,
         EqualBarLengths,
         BarAngles,
+        SymmetricSections,
+        PredefinedSections,
         Undefined 
     }
 }

@@ -1300,6 +1300,29 @@ namespace LibraLib
             }
         }
 
+        /// <summary>
+        /// The part of a non-planar domain that lies in the plane bisecting pt1-pt2: its points in
+        /// that plane and the points where its segments cross it.
+        /// </summary>
+        private static Domain _perpendicularBisectorPlane(Domain domain, Point3d pt1, Point3d pt2)
+        {
+            Plane plane = new Plane(Geometry.MidPt(pt1, pt2), pt2 - pt1);
+            return new Domain(_ptsInPlane(domain.PointsIn, domain.SegmentsIn, plane), _ptsInPlane(domain.PointsOut, domain.SegmentsOut, plane),
+                new LineCurve[0], new LineCurve[0], new Curve[0], new Curve[0], false);
+        }
+
+        private static Point3d[] _ptsInPlane(Point3d[] pts, LineCurve[] segs, Plane plane)
+        {
+            var ptsInPlane = pts.Where(pt => pt.IsPtOnPlane(plane)).ToList();
+            foreach (LineCurve seg in segs)
+            {
+                var intersection = Geometry.IntersectionLinePlane(seg.Line, plane);
+                if (intersection.Item1 && intersection.Item2.IsPtOnSegment(seg))
+                    ptsInPlane.Add(intersection.Item2);
+            }
+            return ptsInPlane.ToArray();
+        }
+
         private static Tuple < LineCurve[], LineCurve[], Point3d[] > 
             _inOutSegsFromSortedColinearPts(Domain domain, Point3d[] pts)
         {

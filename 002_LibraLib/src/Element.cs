@@ -5,7 +5,7 @@ namespace LibraLib {
     /// Identity is the id alone: two elements with equal ids are equal, hash alike and compare as
     /// equal whatever their names or kind.
     /// </summary>
-    public abstract class Element : IComparable<Element>, IEquatable<Element> {
+    public abstract partial class Element : IComparable<Element>, IEquatable<Element> {
         private int _id;
         
         protected Element(int id) => _id = id;

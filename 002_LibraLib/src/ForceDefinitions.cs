@@ -11,7 +11,6 @@ namespace LibraLib
     public enum ForceSelectionRule
     {
         Random,
-        ProximityToUserSelectedPoint,
         MinMagnitude,
         MaxMagnitude,
         Oldest,
@@ -24,7 +23,10 @@ namespace LibraLib
         ClosestToPtCloud,
         FurthestToPtCloud,
         IndexExplicit,
+        ProximityToUserSelectedPoint,
         ManuallyExplicit,
+        ClosestToBoundary,
+        FurthestToBoundary,
         Undefined
     }
 

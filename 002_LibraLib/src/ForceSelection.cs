@@ -525,6 +525,14 @@ namespace LibraLib
 
                         forcesets = RuleForceSelection.FurthestPtCloud(tempForces, this.forceSetType, this.topologicalConfiguration, domain);
                         break;
+                    case ForceSelectionRule.ClosestToBoundary:
+                        forcesets = RuleForceSelection.ClosestBoundary(tempForces, this.forceSetType, this.topologicalConfiguration, domain);
+
+                        break;
+                    case ForceSelectionRule.FurthestToBoundary:
+                        forcesets = RuleForceSelection.FurthestBoundary(tempForces, this.forceSetType, this.topologicalConfiguration, domain);
+
+                        break;
                     default:
                         // An unhandled rule returns an empty list and skips the flip. The
                         // two-force check in GetFinalForceSets reads forcesets[0] without checking

@@ -1,9 +1,7 @@
 using System;
 using GeometryLib;
 using System.Linq;
-using Grasshopper.Kernel;
 using static GeometryLib.Geometry;
-using Grasshopper.Kernel.Data;
 
 namespace LibraLib
 {

@@ -941,7 +941,7 @@ namespace LibraLib
                     // has three fewer fields than the header.
                     if (policy.constraint != null)
                     {
-                        if (policy.constraint.Type == ConstraintType.MinLengthBarThresh || policy.constraint.Type == ConstraintType.PredefinedBars)
+                        if (policy.constraint.Type == ConstraintType.BoundedBarLengths || policy.constraint.Type == ConstraintType.PredefinedBars)
                         {
                             line_ = line_ + (numbered ? policy.constraint.ToString() : "0")  +
                                 "," + policy.constraint.minimumLength.ToString() + "," + policy.constraint.maximumLength.ToString() + ",";
@@ -1130,14 +1130,14 @@ namespace LibraLib
         }
         private void _updateCircularReferences()
         {
-            foreach (var node in _nodes)
+            foreach (Node node in _nodes)
             {
                 node._connectedNodes.Clear();
                 node._connectedForces.Clear();
                 node._connectedBars.Clear();
             }
 
-            foreach (var bar in _bars)
+            foreach (Bar bar in _bars)
             {
                 bar.StartNode._connectedNodes.Add(bar.EndNode);
                 bar.EndNode._connectedNodes.Add(bar.StartNode);
@@ -1146,7 +1146,7 @@ namespace LibraLib
                 bar.EndNode._connectedBars.Add(bar);
             }
 
-            foreach (var force in _forces)
+            foreach (Force force in _forces)
             {
                 force.Anchor._connectedForces.Add(force);
             }

@@ -267,7 +267,7 @@ namespace LibraLib
             Point3d pt)
         {
 
-            bool isPtInsideDomain = model.DesignDomain.IsPtInside(pt, includeBorder: false);
+            bool isPtInsideDomain = model.DesignDomain.IsPtInside(pt, strict: true);
             if (isPtInsideDomain == false)
             {
                 return false;

@@ -11,6 +11,7 @@ namespace LibraLib
         public double minimumLength;
         public double maximumLength;
         public List<double> predefinedLengths;
+        public List<double> predefinedCapacities;
         public ConstraintType Type = ConstraintType.Undefined;
 
         /// <summary>
@@ -30,6 +31,18 @@ namespace LibraLib
             this.maximumLength = lengths.Max();
             // The list is stored by reference, so later changes by the caller show up here.
             this.predefinedLengths = lengths;
+        }
+
+        /// <summary>
+        /// TransformationConstraint constructor for predefined bars: bounds, lengths and capacities
+        /// </summary>
+        public TransformationConstraint(double min, double max, List<double> lengths, List<double> capacities)
+        {
+            this.Type = ConstraintType.PredefinedBars;
+            this.minimumLength = min;
+            this.maximumLength = max;
+            this.predefinedLengths = lengths;
+            this.predefinedCapacities = capacities;
         }
 
         /// <summary>
@@ -63,6 +76,7 @@ namespace LibraLib
             // The catalogue list is shared, not duplicated, so editing it through either instance
             // affects both.
             this.predefinedLengths = constraint_to_copy.predefinedLengths;
+            this.predefinedCapacities = constraint_to_copy.predefinedCapacities;
         }
 
         /// <summary>

@@ -4,10 +4,8 @@ using System.Linq;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Collections;
-using Rhino.Commands;
 using Rhino.Geometry;
 using Rhino.Input;
-using Rhino.Input.Custom;
 using Rhino.UI;
 
 namespace GeometryLib
