@@ -25,7 +25,7 @@ namespace LibraLib
         internal Dictionary<int, Vector[]> _forcesHistory;
         internal Dictionary<int, PolicyHistory> _policiesHistory;
 
-        private int _nextElementId = 0;
+        internal int _nextElementId = 0;
         /// <summary>
         /// Taken once from Geometry.Tolerance and shared by all models for coincidence tests.
         /// </summary>
@@ -118,10 +118,7 @@ namespace LibraLib
                 Node node_copy = new Node(node.Id, node.Coord)
                 {
                     Name = node.Name,
-                    _visibilityDomain = node.VisibilityDomain,
-                    _connectedNodes = node._connectedNodes,
-                    _connectedBars = node._connectedBars,
-                    _connectedForces = node._connectedForces
+                    _visibilityDomain = node.VisibilityDomain
                 };
                 _nodes.Add(node_copy);
             }
@@ -205,10 +202,7 @@ namespace LibraLib
                 Node node_copy = new Node(node.Id, node.Coord + vec )
                 {
                     Name = node.Name,
-                    _visibilityDomain = node.VisibilityDomain,
-                    _connectedNodes = node._connectedNodes,
-                    _connectedBars = node._connectedBars,
-                    _connectedForces = node._connectedForces
+                    _visibilityDomain = node.VisibilityDomain
                 };
                 _nodes.Add(node_copy);
             }
@@ -282,10 +276,7 @@ namespace LibraLib
                 Node node_copy = new Node(node_.Id, node_.Coord)
                 {
                     Name = node_.Name,
-                    _visibilityDomain = node_.VisibilityDomain,
-                    _connectedNodes = node_._connectedNodes,
-                    _connectedBars = node_._connectedBars,
-                    _connectedForces = node_._connectedForces
+                    _visibilityDomain = node_.VisibilityDomain
                 };
                 _nodes.Add(node_copy);
             }

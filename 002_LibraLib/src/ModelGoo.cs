@@ -1579,7 +1579,9 @@ namespace LibraLib
                 _initialForces = newInitialForces.ToArray(),
                 _rhinoBars = newRhinoBars,
                 _policiesHistory = newPoliciesHistory,
-                _forcesHistory = newForcesHistory
+                _forcesHistory = newForcesHistory,
+                _nextElementId = newNodes.Cast<Element>().Concat(newBars.Cast<Element>()).Concat(newForces.Cast<Element>()).Concat(newInitialForces)
+                    .Select(e => e.Id).DefaultIfEmpty(-1).Max() + 1
             };
             return true;
         }
