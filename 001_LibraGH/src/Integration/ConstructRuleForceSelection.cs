@@ -13,7 +13,7 @@ namespace LibraGH.Integration
     /// <summary>
     /// Grasshopper component that turns rule IDs, a force set type, a topological configuration and
     /// optional flip flags into a list of ForceSelection objects. Inputs 0 to 3 are fixed, and a
-    /// fifth input appears only for the Explicit (point) or OnlyRandom (seed) rules.
+    /// fifth input appears only for the ProximityToUserSelectedPoint (point) or Random (seed) rules.
     /// </summary>
     public class ConstructRuleForceSelection : BaseComponent, IGH_VariableParameterComponent
     {
@@ -23,7 +23,7 @@ namespace LibraGH.Integration
         /// one in the list.
         /// </summary>
         private ForceSelectionRule forceSrule = ForceSelectionRule.Undefined;
-        private TopologicalConfiguration config = TopologicalConfiguration.peripheral;
+        private TopologicalConfiguration config = TopologicalConfiguration.Peripheral;
         private ForceSetType type = ForceSetType.Undefined;
 
 
@@ -50,16 +50,15 @@ namespace LibraGH.Integration
                 GH_ValueList list_fSrule = new GH_ValueList();
                 list_fSrule.ListItems.Clear();
 
-                // Item values are consecutive counters, not enum positions. For example, with the
-                // five names skipped, the first offered rule gets "0" even if it is not the first
-                // enum member, so RemapForceSelectionRule has to undo this numbering.
+                // Item values are consecutive counters. The five names skipped sit after the
+                // offered ones in the enum, so each counter equals the enum value of its rule.
                 int count = 0;
                 foreach (var name in Enum.GetNames(typeof(ForceSelectionRule)))
                 {
                     // skip force selection rules that are not offered in the list
-                    if (name.ToString() != nameof(ForceSelectionRule.Undefined) && name.ToString() != nameof(ForceSelectionRule.UserSelectedSet)
+                    if (name.ToString() != nameof(ForceSelectionRule.Undefined) && name.ToString() != nameof(ForceSelectionRule.ManuallyExplicit)
                         && name.ToString() != nameof(ForceSelectionRule.ClosestToBoundary) && name.ToString() != nameof(ForceSelectionRule.FurthestToBoundary)
-                        && name.ToString() != nameof(ForceSelectionRule.Explicit))
+                        && name.ToString() != nameof(ForceSelectionRule.ProximityToUserSelectedPoint))
                     {
                         list_fSrule.ListItems.Add(new GH_ValueListItem(name.ToString(), count.ToString()));
                         count++;
@@ -277,10 +276,10 @@ namespace LibraGH.Integration
                 // which drives the input layout.
                 forceSrule = fSRules[i];
 
-                if (forceSrule == ForceSelectionRule.Explicit)
+                if (forceSrule == ForceSelectionRule.ProximityToUserSelectedPoint)
                 {
                     // The point is used only once the fifth input exists. The first solve after
-                    // choosing Explicit produces no item for that rule, and the maintenance step
+                    // choosing the point rule produces no item for that rule, and the maintenance step
                     // then adds the input and triggers another solve.
                     if (Params.Input.Count == 5)
                     {
@@ -291,7 +290,7 @@ namespace LibraGH.Integration
                         constructList.Add(new ForceSelection(type, config, explicitPoint, flip[i]));
                     }
                 }
-                else if(fSRules[i] == ForceSelectionRule.OnlyRandom)
+                else if(fSRules[i] == ForceSelectionRule.Random)
                 {
                     // A missing or unconnected seed falls back to 0. The fifth input may still be
                     // a leftover Point input at this moment, in which case reading an integer
@@ -346,7 +345,7 @@ namespace LibraGH.Integration
         }
 
         /// <summary>
-        /// Builds the optional fifth input that holds the point for the Explicit rule.
+        /// Builds the optional fifth input that holds the point for the ProximityToUserSelectedPoint rule.
         /// </summary>
         public IGH_Param CreatePtParameter(GH_ParameterSide side, int index)
         {
@@ -362,7 +361,7 @@ namespace LibraGH.Integration
         }
 
         /// <summary>
-        /// Builds the optional fifth input that holds the seed for the OnlyRandom rule.
+        /// Builds the optional fifth input that holds the seed for the Random rule.
         /// </summary>
         public IGH_Param CreateRandomSeed(GH_ParameterSide side, int index)
         {
@@ -389,7 +388,7 @@ namespace LibraGH.Integration
         /// </summary>
         public void VariableParameterMaintenance()
         {
-            if (forceSrule == ForceSelectionRule.Explicit)
+            if (forceSrule == ForceSelectionRule.ProximityToUserSelectedPoint)
             {
                 if (Params.Input.Count == 5 && Params.Input[4].NickName == "Point")
                     return;
@@ -405,7 +404,7 @@ namespace LibraGH.Integration
                 Params.RegisterInputParam(CreatePtParameter(GH_ParameterSide.Input, 4));
 
             }
-            else if (forceSrule == ForceSelectionRule.OnlyRandom)
+            else if (forceSrule == ForceSelectionRule.Random)
             {
                 if (Params.Input.Count == 5 && Params.Input[4].NickName == "Seed")
                     return;
