@@ -173,6 +173,10 @@ namespace Tests
             model.UpdatePoliciesHistory(new PolicyHistory(step1, forceSet, new Point3d(5, 8, 0), EntropyRate.Stagnate));
             model.UpdateRebuildInfo(StepVectors(7, new Vector(0, -1, 0)));
             model.UpdatePoliciesHistory(new PolicyHistory(step2, forceSet, new Point3d(5, 9, 0), EntropyRate.Diverge));
+            var step3 = new Policy(new ForceSelection(forceSet), new NodePlacement(NodePlacementRule.ClosestPossible, 0.5),
+                new ForceIndeterminacies(1, 1), EntropyRate.Diverge, new TransformationConstraint());
+            model.UpdateRebuildInfo(StepVectors(3, new Vector(0, 1, 0)));
+            model.UpdatePoliciesHistory(new PolicyHistory(step3, forceSet, new Point3d(5, 8, 0), EntropyRate.Diverge));
             return model;
         }
 
@@ -184,7 +188,7 @@ namespace Tests
             List<string> named = model.GetTabularHistory(false);
             List<string> numbered = model.GetTabularHistory(true);
 
-            Assert.Equal(3, named.Count);
+            Assert.Equal(4, named.Count);
             Assert.StartsWith("step,force(s)_sel,", named[0]);
             Assert.StartsWith("0,Random,Monomial,Inbetween,False,7,UserSelectedParam,0.8,-,0,Random,", named[1]);
             Assert.Contains(",Stagnate,Stagnate,0,1,4,", named[1]);
@@ -239,6 +243,8 @@ namespace Tests
             PolicyHistory second = read.PoliciesHistory[2];
             Assert.Equal(new Point3d(1, 2, 0), second.forceS.referencedPoint);
             Assert.Equal(new List<double> { 2, 3 }, second.constraint.predefinedLengths);
+            ForceSet given = read.PoliciesHistory[3].forceS.forceSet;
+            Assert.Equal((ForceSetType.Monomial, new Point3d(5, 2, 0)), (given.Type, given.Point1.Coord));
 
             // the ids keep counting, so a new element is stored beside the read ones
             int nodes = read.NumberNodes;

@@ -200,7 +200,7 @@ namespace LibraLib
         /// </summary>
         private bool _isPunctual()
         {
-            if (PointsIn.Length != 0 && PointsOut.Length == 0 &&
+            if (PointsIn.Length != 0 &&
                 SegmentsIn.Length == 0 && SegmentsOut.Length == 0 &&
                 FlatRegionsIn.Length == 0 && FlatRegionsOut.Length == 0)
             {

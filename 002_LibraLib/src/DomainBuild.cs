@@ -126,19 +126,19 @@ namespace LibraLib
                 case EntropyRate.Converge:
                     if (forceSet.ConstructabilityDomain[0] == null)
                         forceSet.ConstructDomain(eR, domain);
-                    if (forceSet.ConstructabilityDomain[0].IsEmpty)
+                    if (forceSet.ConstructabilityDomain[0]?.IsEmpty ?? true)
                         return new Domain();
                     break;
                 case EntropyRate.Stagnate:
                     if (forceSet.ConstructabilityDomain[1] == null)
                         forceSet.ConstructDomain(eR, domain);
-                    if (forceSet.ConstructabilityDomain[1].IsEmpty)
+                    if (forceSet.ConstructabilityDomain[1]?.IsEmpty ?? true)
                         return new LibraLib.Domain();
                     break;
                 case EntropyRate.Diverge:
                     if (forceSet.ConstructabilityDomain[2] == null)
                         forceSet.ConstructDomain(eR, domain);
-                    if (forceSet.ConstructabilityDomain[2].IsEmpty)
+                    if (forceSet.ConstructabilityDomain[2]?.IsEmpty ?? true)
                         return new Domain();
                     break;
             }

@@ -447,9 +447,9 @@ namespace LibraLib
         /// </summary>
         private List<ForceSet> _sortForceSets(List<Force> tempForces, Domain domain)
         {
-            if (this.forceSelectionRule == ForceSelectionRule.IndexExplicit)
+            if (this.forceSelectionRule == ForceSelectionRule.ManuallyExplicit)
             {
-                // IndexExplicit skips rule-based generation and returns only the stored set.
+                // ManuallyExplicit skips rule-based generation and returns only the stored set.
                 return new List<ForceSet> { this.forceSet };
             }
             else if (this.forceSelectionRule == ForceSelectionRule.ProximityToUserSelectedPoint)

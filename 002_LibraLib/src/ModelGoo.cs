@@ -1214,12 +1214,12 @@ namespace LibraLib
 
                         // A ForceSelection exists only when the rule, set type and configuration
                         // are all defined, and otherwise stays null in the Policy. The manually
-                        // built forceSet is used only for the IndexExplicit branch below.
+                        // built forceSet is used only for the ManuallyExplicit branch below.
                         if (forceSelectionRule != ForceSelectionRule.Undefined &&
                             forceSetType != ForceSetType.Undefined &&
                             topologicalConfiguration != TopologicalConfiguration.Undefined)
                         {
-                            if (forceSelectionRule == ForceSelectionRule.IndexExplicit)
+                            if (forceSelectionRule == ForceSelectionRule.ManuallyExplicit)
                             {
                                 forceSelection = new ForceSelection(forceSet);
                             }

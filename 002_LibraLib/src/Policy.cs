@@ -360,7 +360,7 @@ namespace LibraLib
 
         /// <summary>
         /// Which existing points must see the new point depends on the force set. Monomial: Point1.
-        /// Binomial Peripheral: Point2 only. Binomial Central or Undefined: Point1 and Point2.
+        /// Binomial Peripheral: Point2 only. Binomial Inbetween or Central: Point1 and Point2.
         /// Trinomial Peripheral: Point3. Trinomial Inbetween: Point1 and Point2. Trinomial Central:
         /// Point1 and Point3. Any other combination is rejected.
         /// </summary>
@@ -385,7 +385,7 @@ namespace LibraLib
                         return true;
                     }
                 }
-                else if (forceSet.Configuration == TopologicalConfiguration.Undefined
+                else if (forceSet.Configuration == TopologicalConfiguration.Inbetween
                     || forceSet.Configuration == TopologicalConfiguration.Central)
                 {
                     bool isReachable = model.DesignDomain.IsPtReachable(forceSet.Point1.Coord, pt);
@@ -466,7 +466,7 @@ namespace LibraLib
                 else if (forceSet.Type == ForceSetType.Binomial)
                 {
                     if (forceSet.Configuration == TopologicalConfiguration.Central
-                        || forceSet.Configuration == TopologicalConfiguration.Undefined)
+                        || forceSet.Configuration == TopologicalConfiguration.Inbetween)
                     {
                         LineCurve lineBinomial1 = new LineCurve(forceSet.Point1.Coord, pt);
                         LineCurve lineBinomial2 = new LineCurve(forceSet.Point2.Coord, pt);
@@ -578,7 +578,7 @@ namespace LibraLib
                     else
                     {
                         if (forceSet.Configuration == TopologicalConfiguration.Central
-                            || forceSet.Configuration == TopologicalConfiguration.Undefined)
+                            || forceSet.Configuration == TopologicalConfiguration.Inbetween)
                         {
                             LineCurve lineBinomial1 = new LineCurve(forceSet.Point1.Coord, pt);
                             LineCurve lineBinomial2 = new LineCurve(forceSet.Point2.Coord, pt);

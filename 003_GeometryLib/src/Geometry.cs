@@ -225,10 +225,10 @@ namespace GeometryLib
     /// <returns>The closest point on the region. If the point lies inside the polygon, a point is not moved and its location is returned.</returns>
     public static Point3d ClosestPtToRegion(Point3d pt, Curve crv, bool inside = true)
     {
-      // A point inside the region is returned unchanged. Otherwise the four-argument overload is
-      // used, which projects the point onto the plane first.
+      // With inside set, a point inside the region is returned unchanged. Otherwise the
+      // four-argument overload is used, which projects the point onto the plane first.
       Plane plane = crv.PlaneFromRegion();
-      if (IsPtInsideRegion(pt,crv,plane)) return pt;
+      if (inside && IsPtInsideRegion(pt,crv,plane)) return pt;
       else return ClosestPtToRegion(pt,crv,plane,inside);
     }
 

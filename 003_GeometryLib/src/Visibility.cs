@@ -59,10 +59,10 @@ namespace GeometryLib
             List<Point3d> corners = new List<Point3d>();
             foreach (Point3d stop in stops.Values)
             {
-                if (corners.Count == 0 || corners[corners.Count - 1] != stop)
+                if (corners.Count == 0 || corners[corners.Count - 1].DistanceTo(stop) > 1e-9)
                     corners.Add(stop);
             }
-            if (corners.Count > 1 && corners[0] == corners[corners.Count - 1])
+            if (corners.Count > 1 && corners[0].DistanceTo(corners[corners.Count - 1]) <= 1e-9)
                 corners.RemoveAt(corners.Count - 1);
             if (corners.Count < 3)
                 return new Curve[0];

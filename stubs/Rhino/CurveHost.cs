@@ -224,7 +224,12 @@ namespace Rhino.Geometry
                     loop.Add(ring[bi]);
                     ring.InsertRange(bi + 1, loop);
                 }
-                curves.Add(new PolylineCurve(ring.Select(c => plane.PointAt(c.X, c.Y))));
+                // Corners a hair apart (as an overlay can leave them) would make the polyline invalid.
+                var pts = new List<Point3d>();
+                foreach (Point3d p in ring.Select(c => plane.PointAt(c.X, c.Y)))
+                    if (pts.Count == 0 || pts[pts.Count - 1].DistanceTo(p) > Tol * Tol) pts.Add(p);
+                pts[pts.Count - 1] = pts[0];
+                curves.Add(new PolylineCurve(pts));
             }
             return curves.ToArray();
         }
