@@ -28,7 +28,9 @@ namespace Tests
             new Domain(new Point3d[0], new Point3d[0], new LineCurve[0], new LineCurve[0], new Curve[] { master }, voids, true);
 
         /// <summary>Loads given as (x, y, vx, vy) in the plane of R.</summary>
-        internal static Model LoadedModel(params double[] loads)
+        internal static Model LoadedModel(params double[] loads) => LoadedModel(RegionDomain(R), loads);
+
+        internal static Model LoadedModel(Domain domain, params double[] loads)
         {
             var pts = new List<Point3d>();
             var vecs = new List<Vector3d>();
@@ -37,7 +39,7 @@ namespace Tests
                 pts.Add(new Point3d(loads[i], loads[i + 1], 0));
                 vecs.Add(new Vector3d(loads[i + 2], loads[i + 3], 0));
             }
-            return new Model(RegionDomain(R), pts, vecs);
+            return new Model(domain, pts, vecs);
         }
 
         internal static Vector[] StepVectors(int index, Vector v)
@@ -266,20 +268,18 @@ namespace Tests
         [Fact]
         public void EveryRemapReadsBackWhatWasWritten()
         {
-            foreach (EntropyRate rate in Enum.GetValues(typeof(EntropyRate)))
-                Assert.Equal(rate, TransformationHelper.RemapEntropyRate((int)rate - 1));
-            foreach (ForceSelectionRule rule in Enum.GetValues(typeof(ForceSelectionRule)))
-                Assert.Equal(rule, TransformationHelper.RemapForceSelectionRule((int)rule));
-            foreach (NodePlacementRule rule in Enum.GetValues(typeof(NodePlacementRule)))
-                Assert.Equal(rule, TransformationHelper.RemapNodePlacementRule((int)rule));
-            foreach (ForceSetType type in Enum.GetValues(typeof(ForceSetType)))
-                Assert.Equal(type, TransformationHelper.RemapForceSetType((int)type));
-            foreach (TopologicalConfiguration config in Enum.GetValues(typeof(TopologicalConfiguration)))
-                Assert.Equal(config, TransformationHelper.RemapTopologicalConfiguration((int)config));
-            foreach (ForceIndeterminaciesRule rule in Enum.GetValues(typeof(ForceIndeterminaciesRule)))
-                Assert.Equal(rule, TransformationHelper.RemapForceIndeterminaciesRule((int)rule));
-            foreach (ConstraintType type in Enum.GetValues(typeof(ConstraintType)))
-                Assert.Equal(type, TransformationHelper.RemapTransformationConstraint((int)type));
+            void ReadsBack<E>(Func<int, E> remap, int stored = 0)
+            {
+                foreach (E value in Enum.GetValues(typeof(E)))
+                    Assert.Equal(value, remap(Convert.ToInt32(value) + stored));
+            }
+            ReadsBack(TransformationHelper.RemapEntropyRate, -1);
+            ReadsBack(TransformationHelper.RemapForceSelectionRule);
+            ReadsBack(TransformationHelper.RemapNodePlacementRule);
+            ReadsBack(TransformationHelper.RemapForceSetType);
+            ReadsBack(TransformationHelper.RemapTopologicalConfiguration);
+            ReadsBack(TransformationHelper.RemapForceIndeterminaciesRule);
+            ReadsBack(TransformationHelper.RemapTransformationConstraint);
 
             Assert.Equal(ForceSelectionRule.Undefined, TransformationHelper.RemapForceSelectionRule(99));
             Assert.Equal(EntropyRate.Undefined, TransformationHelper.RemapEntropyRate(-2));

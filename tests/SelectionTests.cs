@@ -17,17 +17,7 @@ namespace Tests
             : name == "L" ? RegionDomain(Poly(0, 0, 10, 0, 10, 5, 5, 5, 5, 10, 0, 10, 0, 0)) : RegionDomain(R);
 
         /// <summary>Loads given as (x, y, vx, vy) in the named domain.</summary>
-        static Model Loaded(string domain, params double[] loads)
-        {
-            var pts = new List<Point3d>();
-            var vecs = new List<Vector3d>();
-            for (int i = 0; i < loads.Length; i += 4)
-            {
-                pts.Add(new Point3d(loads[i], loads[i + 1], 0));
-                vecs.Add(new Vector3d(loads[i + 2], loads[i + 3], 0));
-            }
-            return new Model(Of(domain), pts, vecs);
-        }
+        static Model Loaded(string domain, params double[] loads) => LoadedModel(Of(domain), loads);
 
         static readonly double[] L2 = { 2, 2, -1, -1, 8, 2, 1, -1 };
         static readonly double[] Monomial = { 5, 2, 0, -1 };

@@ -171,10 +171,7 @@ namespace Grasshopper.Kernel
 
         private int _add(GH_Param param, string name, string nickname, string description, GH_ParamAccess access, object persistent = null)
         {
-            param.Name = name;
-            param.NickName = nickname;
-            param.Description = description;
-            param.Access = access;
+            param.Describe(name, nickname, description, access);
             if (persistent != null) param.SetPersistentData(persistent);
             _owner.Params.Input.Add(param);
             return _owner.Params.Input.Count - 1;
@@ -199,11 +196,7 @@ namespace Grasshopper.Kernel
 
         private int _add(GH_Param param, string name, string nickname, string description, GH_ParamAccess access)
         {
-            param.Name = name;
-            param.NickName = nickname;
-            param.Description = description;
-            param.Access = access;
-            param.OutputOf = _owner;
+            param.Describe(name, nickname, description, access).OutputOf = _owner;
             _owner.Params.Output.Add(param);
             return _owner.Params.Output.Count - 1;
         }

@@ -32,6 +32,16 @@ namespace Grasshopper.Kernel
         public List<object> PersistentData { get; } = new List<object>();
         public List<object> VolatileData { get; } = new List<object>();
 
+        /// <summary>Names the parameter as a component's param manager registers it.</summary>
+        internal GH_Param Describe(string name, string nickname, string description, GH_ParamAccess access)
+        {
+            Name = name;
+            NickName = nickname;
+            Description = description;
+            Access = access;
+            return this;
+        }
+
         public void AddSource(IGH_Param source)
         {
             Sources.Add(source);

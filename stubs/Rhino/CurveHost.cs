@@ -82,7 +82,7 @@ namespace Rhino.Geometry
                 Line span = new Line(pl[i - 1].p, pl[i].p);
                 double s = Math.Max(0, Math.Min(1, span.ClosestParameter(testPoint)));
                 double d = span.PointAt(s).DistanceTo(testPoint);
-                if (d < best) { best = d; t = pl[i - 1].t + s * (pl[i].t - pl[i - 1].t); }
+                if (d < best) { best = d; t = Lerp(pl, i, s); }
             }
             return pl.Count > 0;
         }
@@ -143,6 +143,9 @@ namespace Rhino.Geometry
             return r;
         }
 
+        /// <summary>The curve parameter at s (0 to 1) along the polyline's span from corner i - 1 to corner i.</summary>
+        internal static double Lerp(List<(double t, Point3d p)> pl, int i, double s) => pl[i - 1].t + s * (pl[i].t - pl[i - 1].t);
+
         static void Halve(Curve c, double t0, double t1, int depth, List<(double t, Point3d p)> r)
         {
             double tm = (t0 + t1) / 2;
@@ -166,7 +169,7 @@ namespace Rhino.Geometry
             for (int i = 1; i < pl.Count; i++)
             {
                 double d = pl[i - 1].p.DistanceTo(pl[i].p);
-                if (length <= d || i == pl.Count - 1) return pl[i - 1].t + Math.Max(0, Math.Min(1, length / d)) * (pl[i].t - pl[i - 1].t);
+                if (length <= d || i == pl.Count - 1) return Lerp(pl, i, Math.Max(0, Math.Min(1, length / d)));
                 length -= d;
             }
             return curve.Domain.T0;

@@ -65,13 +65,11 @@ namespace Rhino.Geometry
                     }
                     sb0 = Math.Max(0, Math.Min(1, lb.ClosestParameter(la.PointAt(sa0))));
                     sb1 = Math.Max(0, Math.Min(1, lb.ClosestParameter(la.PointAt(sa1))));
-                    Add(result.events, sa1 > sa0, la.PointAt(sa0), la.PointAt(sa1), Lerp(a, i, sa0), Lerp(a, i, sa1),
-                        lb.PointAt(sb0), lb.PointAt(sb1), Lerp(b, j, sb0), Lerp(b, j, sb1), tol);
+                    Add(result.events, sa1 > sa0, la.PointAt(sa0), la.PointAt(sa1), CurveHost.Lerp(a, i, sa0), CurveHost.Lerp(a, i, sa1),
+                        lb.PointAt(sb0), lb.PointAt(sb1), CurveHost.Lerp(b, j, sb0), CurveHost.Lerp(b, j, sb1), tol);
                 }
             return result;
         }
-
-        static double Lerp(List<(double t, Point3d p)> pl, int i, double s) => pl[i - 1].t + s * (pl[i].t - pl[i - 1].t);
 
         static double Dist(Point3d p, IntersectionEvent e) => e.IsPoint ? p.DistanceTo(e.PointA) : new Line(e.PointA, e.PointA2).DistanceTo(p, true);
 
