@@ -46,7 +46,7 @@ namespace Tests
         {
             var results = Enumerable.Repeat(new Vector(), 10).ToArray();
             results[index] = v;
-            if (index == 3) results[7] = v;  // f_d with b_4 along the bar
+            if (index == 3) results[7] = v * -1;  // f_d with b_4, the bar's pull on the new node
             return results;
         }
 
@@ -151,8 +151,8 @@ namespace Tests
             Assert.Equal("0,1,0@5,8,0", Interim(model));
             Assert.False(model.Contains(forceSet.Force1));
             Bar bar = Assert.Single(model.Bars);
-            Assert.True(bar.IsInCompression);
-            Assert.Equal(1, bar.ForceMagnitude);
+            Assert.False(bar.IsInCompression);
+            Assert.Equal(-1, bar.ForceMagnitude);
             Assert.Single(model.BarsRhino);
 
             model.UpdateModel(bar);
@@ -160,6 +160,38 @@ namespace Tests
             Assert.Equal(0, model.NumberBars);
             Assert.Empty(model.BarsRhino);
             Assert.Equal("0,1,0@5,8,0;0,1,0@5,2,0;0,-1,0@5,8,0", Interim(model));
+        }
+
+        [Fact]
+        public void UndoingACompressedBarGivesEachNodeWhatTheBarGaveIt()
+        {
+            Model model = LoadedModel(2, 5, 1, 0, 8, 5, -1, 0);
+            ForceSet forceSet = model.BuildForceSet(model.ForceIdToObjects(), TopologicalConfiguration.Inbetween);
+            model.UpdateModel(StepVectors(4, new Vector(-1, 0, 0)), forceSet, forceSet.Point1.Coord);
+            Bar bar = Assert.Single(model.Bars);
+            Assert.True(bar.IsInCompression);
+
+            model.UpdateModel(bar);
+
+            Assert.Equal("-1,0,0@2,5,0;1,0,0@8,5,0", Interim(model));
+        }
+
+        [Fact]
+        public void ARemovedBarOrForceLeavesItsNodes()
+        {
+            Model model = LoadedModel(2, 3, -1, -2, 8, 3, 1, -2);
+            ForceSet forceSet = model.BuildForceSet(model.ForceIdToObjects(), TopologicalConfiguration.Inbetween);
+            Vector[] results = StepVectors(3, new Vector(0, 4, 0));
+            results[7] = new Vector(-1, -2, 0);
+            results[8] = new Vector(1, -2, 0);
+            model.UpdateModel(results, forceSet, new Point3d(5, 9, 0));
+            Assert.Equal(2, model.NumberBars);
+
+            model.UpdateModel(model.Bars.Single(b => b.StartNode.Coord == new Point3d(2, 3, 0)));
+
+            Assert.Equal(new[] { 0, 1, 1 }, new Graph(model).ConnectedNN().Item2);
+            Assert.Empty(model.Nodes[0].ConnectedBars);
+            Assert.All(model.Nodes.SelectMany(n => n.ConnectedForces), f => Assert.True(model.Contains(f)));
         }
 
         internal static Model ModelWithHistory()
@@ -193,7 +225,11 @@ namespace Tests
             Assert.Equal(4, named.Count);
             Assert.StartsWith("step,force(s)_sel,", named[0]);
             Assert.StartsWith("0,Random,Monomial,Inbetween,False,7,UserSelectedParam,0.8,-,0,Random,", named[1]);
-            Assert.Contains(",Stagnate,Stagnate,0,1,4,", named[1]);
+            Assert.Contains(",Stagnate,Stagnate,BoundedBarLengths,1,4,", named[1]);
+            // the constraint column: its type's name, or its code when numbered, in every row's own field
+            Assert.All(named.Concat(numbered), row => Assert.Equal(52, row.Split(',').Length));
+            Assert.Equal(new[] { "BoundedBarLengths", "PredefinedBars", "-" }, named.Skip(1).Select(row => row.Split(',')[16]));
+            Assert.Equal(new[] { "0", "1", "-" }, numbered.Skip(1).Select(row => row.Split(',')[16]));
             Assert.StartsWith("1,ProximityToUserSelectedPoint,Binomial,Peripheral,True,-,UserSelectedPt,-,[5-9-0],0,UserDefinedMagnitude,1.5,-2.5,", named[2]);
             Assert.EndsWith(",5,9,0", named[2]);
             Assert.StartsWith("0,0,1,0,False,7,1,0.8,", numbered[1]);

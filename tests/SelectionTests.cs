@@ -69,6 +69,18 @@ namespace Tests
             Assert.False(seen.IsConvex);
         }
 
+        // A load at (3,5) pulled toward -x stagnates on y = 5.
+        [Fact]
+        public void StagnationLengthsKeepEveryPieceAndEveryEnd()
+        {
+            Model m = Loaded("R", 3, 5, -1, 0);
+            Assert.Equal("0,5,0>3,5,0 3,5,0>6,5,0", Ends(Single(m).ConstrainedDomain(EntropyRate.Stagnate, m.DesignDomain, Bounded(0, 3))));
+
+            var points = new[] { new Point3d(1, 5, 0), new Point3d(5, 5, 0), new Point3d(7, 5, 0) };
+            Assert.Equal(points, Single(m).ConstrainedDomain(EntropyRate.Stagnate, m.DesignDomain, new TransformationConstraint(new List<double> { 2, 4 })).PointsIn);
+            Assert.Equal(points, Single(m).ConstrainedDomain(EntropyRate.Stagnate, m.DesignDomain, new TransformationConstraint(1, 5, new List<double> { 2, 4 }, new List<double> { 1, 1 })).PointsIn);
+        }
+
         // L5
         [Fact]
         public void SelectionTakesTheInterimPairAtTheRateItAllows()

@@ -47,14 +47,14 @@ namespace LibraLib {
         }
 
         public Vector ForceAtStart {
-            // A compressed bar pushes its start node away from the end, along the start-to-end
-            // direction; a bar in tension pulls it toward the end.
-            get { return _isInCompression ? (_barDirection * ForceMagnitude) : (_barDirection * ForceMagnitude * -1); }
+            // A compressed bar pushes its start node away from the end; a bar in tension pulls it
+            // toward the end. The magnitude is signed (+ compression, - tension).
+            get { return _barDirection * ForceMagnitude * -1; }
         }
 
         public Vector ForceAtEnd {
             // Always the negation of ForceAtStart, so the two end forces balance along the bar.
-            get { return _isInCompression ? (_barDirection * ForceMagnitude * -1) : (_barDirection * ForceMagnitude); }
+            get { return _barDirection * ForceMagnitude; }
         }
 
 

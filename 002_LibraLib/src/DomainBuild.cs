@@ -1091,28 +1091,32 @@ namespace LibraLib
                 Point3d minPtA = segment.PointAtNormalizedLength(forcePtParam + minLengthParamInterval);
                 // ClosestParameter on the start-to-end Line matches the normalized length on the
                 // straight segment, so the keys sort the points along it.
-                newPts.Add(line.ClosestParameter(minPtA), minPtA);
+                if (!newPts.ContainsKey(line.ClosestParameter(minPtA)))
+                    newPts.Add(line.ClosestParameter(minPtA), minPtA);
             }
             if (forcePtParam + maxLengthParamInterval <= 1)
             {
                 // plus max length domain
                 Point3d maxPtA = segment.PointAtNormalizedLength(forcePtParam + maxLengthParamInterval);
-                newPts.Add(line.ClosestParameter(maxPtA), maxPtA);
+                if (!newPts.ContainsKey(line.ClosestParameter(maxPtA)))
+                    newPts.Add(line.ClosestParameter(maxPtA), maxPtA);
             }
             if (forcePtParam - minLengthParamInterval >= 0)
             {
                 // minus min length domain
                 Point3d minPtB = segment.PointAtNormalizedLength(forcePtParam - minLengthParamInterval);
-                newPts.Add(line.ClosestParameter(minPtB), minPtB);
+                if (!newPts.ContainsKey(line.ClosestParameter(minPtB)))
+                    newPts.Add(line.ClosestParameter(minPtB), minPtB);
             }
             if (forcePtParam - maxLengthParamInterval >= 0)
             {
                 // minus max length domain
                 Point3d maxPtB = segment.PointAtNormalizedLength(forcePtParam - maxLengthParamInterval);
-                newPts.Add(line.ClosestParameter(maxPtB), maxPtB);
+                if (!newPts.ContainsKey(line.ClosestParameter(maxPtB)))
+                    newPts.Add(line.ClosestParameter(maxPtB), maxPtB);
             }
-            // The endpoints may already coincide with a length point, for example when the force
-            // point sits at 0 and min is 0. ContainsKey avoids the duplicate-key exception.
+            // The length points and the endpoints may coincide, for example when min is 0 or
+            // equals max, or the force point sits at 0. ContainsKey avoids the duplicate-key exception.
             if (!newPts.ContainsKey(line.ClosestParameter(segment.PointAtStart)))
                 newPts.Add(line.ClosestParameter(segment.PointAtStart), segment.PointAtStart);
             if (!newPts.ContainsKey(line.ClosestParameter(segment.PointAtEnd)))
@@ -1162,28 +1166,32 @@ namespace LibraLib
                 {
                     // plus min length domain
                     Point3d minPtA = pt1Seg.PointAtNormalizedLength(forcePtParam + minLengthParamInterval);
-                    newPts.Add(line.ClosestParameter(minPtA), minPtA);
+                    if (!newPts.ContainsKey(line.ClosestParameter(minPtA)))
+                        newPts.Add(line.ClosestParameter(minPtA), minPtA);
                 }
                 if (forcePtParam + maxLengthParamInterval <= 1)
                 {
                     // plus max length domain
                     Point3d maxPtA = pt1Seg.PointAtNormalizedLength(forcePtParam + maxLengthParamInterval);
                     double param = line.ClosestParameter(maxPtA);
-                    newPts.Add(param, maxPtA);
+                    if (!newPts.ContainsKey(param))
+                        newPts.Add(param, maxPtA);
                     domainEnd = param;
                 }
                 if (forcePtParam - minLengthParamInterval >= 0)
                 {
                     // minus min length domain
                     Point3d minPtB = pt1Seg.PointAtNormalizedLength(forcePtParam - minLengthParamInterval);
-                    newPts.Add(line.ClosestParameter(minPtB), minPtB);
+                    if (!newPts.ContainsKey(line.ClosestParameter(minPtB)))
+                        newPts.Add(line.ClosestParameter(minPtB), minPtB);
                 }
                 if (forcePtParam - maxLengthParamInterval >= 0)
                 {
                     // minus max length domain
                     Point3d maxPtB = pt1Seg.PointAtNormalizedLength(forcePtParam - maxLengthParamInterval);
                     double param = line.ClosestParameter(maxPtB);
-                    newPts.Add(param, maxPtB);
+                    if (!newPts.ContainsKey(param))
+                        newPts.Add(param, maxPtB);
                     domainStart = param;
                 }
 
@@ -1333,7 +1341,7 @@ namespace LibraLib
         /// <summary>
         /// First narrows the segment to the min/max band using a BoundedBarLengths copy of the
         /// bounds. Then it puts a point wherever a sphere of a listed length around Point1 crosses
-        /// the first kept piece.
+        /// a kept piece.
         /// </summary>
         private static LibraLib.Domain _constrainedPredefinedBars_StagnationDomain1F(this ForceSet forceSet, TransformationConstraint constraint, Domain domain)
         {
@@ -1348,31 +1356,36 @@ namespace LibraLib
             else
             {
                 SortedList<double, Point3d> newPts = new SortedList<double, Point3d>();
-                var crv = constrained.SegmentsIn[0];
-                Line line = new Line(crv.PointAtStart, crv.PointAtEnd);
-                double param1 = line.ClosestParameter(crv.PointAtStart);
-                double param2 = line.ClosestParameter(crv.PointAtEnd);
-
-                foreach (double length in constraint.predefinedLengths)
+                // Keyed along the whole stagnation segment, so the points of every piece sort in order.
+                Line stagnation = new Line(stagnate.SegmentsIn[0].PointAtStart, stagnate.SegmentsIn[0].PointAtEnd);
+                foreach (var crv in constrained.SegmentsIn)
                 {
-                    var newIntersectPts = Intersection.LineSphere(line, new Sphere(forceSet.Point1.Coord, length), out Point3d pt1, out Point3d pt2);
-                    try
+                    Line line = new Line(crv.PointAtStart, crv.PointAtEnd);
+                    // A crossing on a piece's end may come out a rounding step beyond it.
+                    double param1 = line.ClosestParameter(crv.PointAtStart) - Tolerance / line.Length;
+                    double param2 = line.ClosestParameter(crv.PointAtEnd) + Tolerance / line.Length;
+
+                    foreach (double length in constraint.predefinedLengths)
                     {
-                        double param = line.ClosestParameter(pt1);
-                        // The kept piece is the line's own span, so param1 and param2 are 0 and 1.
-                        // Crossings beyond the piece are dropped. Duplicates, such as a tangent
-                        // sphere giving two equal points, are absorbed.
-                        if (param >= param1 && param <= param2)
-                            newPts.Add(param, pt1);
+                        var newIntersectPts = Intersection.LineSphere(line, new Sphere(forceSet.Point1.Coord, length), out Point3d pt1, out Point3d pt2);
+                        try
+                        {
+                            double param = line.ClosestParameter(pt1);
+                            // Each kept piece is its line's own span, so param1 and param2 are 0 and 1
+                            // within tolerance. Crossings beyond the piece are dropped. Duplicates, such
+                            // as a tangent sphere giving two equal points, are absorbed.
+                            if (param >= param1 && param <= param2)
+                                newPts.Add(stagnation.ClosestParameter(pt1), pt1);
+                        }
+                        catch { }
+                        try
+                        {
+                            double param = line.ClosestParameter(pt2);
+                            if (param >= param1 && param <= param2)
+                                newPts.Add(stagnation.ClosestParameter(pt2), pt2);
+                        }
+                        catch { }
                     }
-                    catch { }
-                    try
-                    {
-                        double param = line.ClosestParameter(pt2);
-                        if (param >= param1 && param <= param2)
-                            newPts.Add(param, pt2);
-                    }
-                    catch { }
                 }
 
                 return new LibraLib.Domain(newPts.Values.ToArray(), new Point3d[] { }, new LineCurve[] { }, new LineCurve[] { }, new Curve[] { }, new Curve[] { }, true);

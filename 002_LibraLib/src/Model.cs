@@ -934,7 +934,7 @@ namespace LibraLib
                     {
                         if (policy.constraint.Type == ConstraintType.BoundedBarLengths || policy.constraint.Type == ConstraintType.PredefinedBars)
                         {
-                            line_ = line_ + (numbered ? policy.constraint.ToString() : "0")  +
+                            line_ = line_ + (numbered ? ((int)policy.constraint.Type).ToString() : policy.constraint.Type.ToString())  +
                                 "," + policy.constraint.minimumLength.ToString() + "," + policy.constraint.maximumLength.ToString() + ",";
                         }
                         else
@@ -1439,10 +1439,18 @@ namespace LibraLib
         public void RemoveForce(Force force)
         {
             _forces.Remove(force);
+            force.Anchor._connectedForces.Remove(force);
         }
         public void RemoveBar(Bar bar)
         { 
             _bars.Remove(bar);
+            bar.StartNode._connectedBars.Remove(bar);
+            bar.EndNode._connectedBars.Remove(bar);
+            if (!bar.StartNode.ConnectedBars.Any(b => b.StartNode.Id == bar.EndNode.Id || b.EndNode.Id == bar.EndNode.Id))
+            {
+                bar.StartNode._connectedNodes.Remove(bar.EndNode);
+                bar.EndNode._connectedNodes.Remove(bar.StartNode);
+            }
         }
 
         /// <summary>
