@@ -46,7 +46,7 @@ namespace Tests
         {
             var results = Enumerable.Repeat(new Vector(), 10).ToArray();
             results[index] = v;
-            if (index == 3) results[7] = v * -1;  // f_d with b_4, the bar's pull on the new node
+            if (index == 3) results[7] = -v;  // f_d with b_4, the bar's pull on the new node
             return results;
         }
 
