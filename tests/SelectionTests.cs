@@ -81,6 +81,17 @@ namespace Tests
             Assert.Equal(points, Single(m).ConstrainedDomain(EntropyRate.Stagnate, m.DesignDomain, new TransformationConstraint(1, 5, new List<double> { 2, 4 }, new List<double> { 1, 1 })).PointsIn);
         }
 
+        // Loads (3,5) toward -x and (4,7) toward -y: the pair stagnates on y = 5, and a crossing
+        // on a kept piece's end stays.
+        [Fact]
+        public void PairStagnationLengthsKeepEveryPieceEnd()
+        {
+            Model m = Loaded("R", 3, 5, -1, 0, 4, 7, 0, -1);
+            var points = Pair(m).ConstrainedDomain(EntropyRate.Stagnate, m.DesignDomain, new TransformationConstraint(new List<double> { 2, 4 })).PointsIn;
+            Assert.Equal(new[] { Math.Round(4 - Math.Sqrt(12), 3), 1, 5, 7 }, points.Select(p => Math.Round(p.X, 3)));
+            Assert.All(points, p => Assert.Equal(5, p.Y, 6));
+        }
+
         // L5
         [Fact]
         public void SelectionTakesTheInterimPairAtTheRateItAllows()
@@ -220,6 +231,30 @@ namespace Tests
             Assert.True(set.ConstrainedDomain[1].IsPtInside(pt, false));
             Assert.True(m.DesignDomain.IsPtInside(pt, true));
             Assert.True(m.Nodes.Min(n => n.Coord.DistanceTo(pt)) >= clearance);
+        }
+
+        // The monomial at (3,5) stagnates on y = 5 through the other nodes.
+        [Fact]
+        public void MonomialMayLandOnAnotherNode()
+        {
+            Model m = Loaded("R", 3, 5, -1, 0, 7, 5, 0, -1);
+            var set = Single(m);
+            set.ConstructDomain(EntropyRate.Stagnate, m.DesignDomain);
+            var placement = new NodePlacement(new Point3d(7, 5, 0));
+            Assert.Equal(new Point3d(7, 5, 0), placement.GetFinalPoint(m, set, EntropyRate.Stagnate, new TransformationConstraint()));
+            Assert.Equal(NodePlacementRule.UserSelectedPt, placement.nodePlacementRule);
+        }
+
+        // t = 0.7 lands on (7,5), but its bar passes (5,5); the retries must then keep 2 clear of every node.
+        [Fact]
+        public void EachCandidateIsJudgedByItsOwnOverlap()
+        {
+            Model m = Loaded("R", 3, 5, -1, 0, 5, 5, 0, -1, 7, 5, 0, -1);
+            var set = Single(m);
+            set.ConstructDomain(EntropyRate.Stagnate, m.DesignDomain);
+            Point3d pt = new NodePlacement(2.0, 0.7).GetFinalPoint(m, set, EntropyRate.Stagnate, new TransformationConstraint());
+            Assert.Equal(0.4493, pt.X, 4);
+            Assert.Equal(5, pt.Y, 6);
         }
 
         // Length circles crossing the void leave sampled points in and out: a point is still picked among those in.

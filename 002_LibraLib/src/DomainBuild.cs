@@ -1412,15 +1412,14 @@ namespace LibraLib
                     return new Domain();
                 else
                 {
-                    // The key i+param keeps points from different pieces in piece order, since
-                    // each piece spans 0 to 1. Example: param 0.4 on piece 0 gives key 0.4, and on
-                    // piece 1 it gives 1.4.
-                    int i = 0;
+                    // Keyed along the whole stagnation segment, so the points of every piece sort in order.
+                    Line stagnation = new Line(stagnate.SegmentsIn[0].PointAtStart, stagnate.SegmentsIn[0].PointAtEnd);
                     foreach (var crv in constrained.SegmentsIn)
                     {
                         Line line = new Line(crv.PointAtStart, crv.PointAtEnd);
-                        double param1 = line.ClosestParameter(crv.PointAtStart);
-                        double param2 = line.ClosestParameter(crv.PointAtEnd);
+                        // A crossing on a piece's end may come out a rounding step beyond it.
+                        double param1 = line.ClosestParameter(crv.PointAtStart) - Tolerance / line.Length;
+                        double param2 = line.ClosestParameter(crv.PointAtEnd) + Tolerance / line.Length;
 
                         foreach (double length in constraint.predefinedLengths)
                         {
@@ -1431,7 +1430,7 @@ namespace LibraLib
                                 double param = line.ClosestParameter(pt1);
                                 double dist = forceSet.Point2.Coord.DistanceTo(pt1);
                                 if (param >= param1 && param <= param2 && dist >= constraint.minimumLength && dist <= constraint.maximumLength)
-                                    newPts.Add(i + param, pt1);
+                                    newPts.Add(stagnation.ClosestParameter(pt1), pt1);
                             }
                             catch { }
                             try
@@ -1439,7 +1438,7 @@ namespace LibraLib
                                 double param = line.ClosestParameter(pt2);
                                 double dist = forceSet.Point2.Coord.DistanceTo(pt2);
                                 if (param >= param1 && param <= param2 && dist >= constraint.minimumLength && dist <= constraint.maximumLength)
-                                    newPts.Add(i + param, pt2);
+                                    newPts.Add(stagnation.ClosestParameter(pt2), pt2);
                             }
                             catch { }
 
@@ -1457,7 +1456,7 @@ namespace LibraLib
                                     double param = line.ClosestParameter(pt3);
                                     double dist = forceSet.Point1.Coord.DistanceTo(pt3);
                                     if (param >= param1 && param <= param2 && dist >= constraint.minimumLength && dist <= constraint.maximumLength)
-                                        newPts.Add(i + param, pt3);
+                                        newPts.Add(stagnation.ClosestParameter(pt3), pt3);
                                 }
                                 catch { }
                                 try
@@ -1465,14 +1464,12 @@ namespace LibraLib
                                     double param = line.ClosestParameter(pt4);
                                     double dist = forceSet.Point1.Coord.DistanceTo(pt4);
                                     if (param >= param1 && param <= param2 && dist >= constraint.minimumLength && dist <= constraint.maximumLength)
-                                        newPts.Add(i + param, pt4);
+                                        newPts.Add(stagnation.ClosestParameter(pt4), pt4);
                                 }
                                 catch { }
                             }
 
                         }
-
-                        i++;
                     }
 
                     return new LibraLib.Domain(newPts.Values.ToArray(), new Point3d[] { }, new LineCurve[] { }, new LineCurve[] { }, new Curve[] { }, new Curve[] { }, true);

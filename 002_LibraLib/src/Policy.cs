@@ -524,7 +524,7 @@ namespace LibraLib
                 // In the special case the overlapped node is one of the force set's own points.
                 bool specialCase = false;
                 if (forceSet.Overlap.Item2 == forceSet.Point1.Id
-                    || forceSet.Overlap.Item2 == forceSet.Point2.Id)
+                    || forceSet.Overlap.Item2 == forceSet.Point2?.Id)
                 {
                     specialCase = true;
                 }
@@ -546,7 +546,8 @@ namespace LibraLib
 
                         if (isInSegments)
                         {
-                            if (node.Id != forceSet.Overlap.Item2)
+                            if (node.Id != forceSet.Overlap.Item2
+                                && node.Id != forceSet.Force1.Anchor.Id)
                             {
                                 return false;
                             }
@@ -638,11 +639,12 @@ namespace LibraLib
         }
 
         /// <summary>
-        /// Records the first node closer than Tolerance as (true, node Id) and stops. It never sets
-        /// the flag back to false, so a value set on an earlier call stays on the force set.
+        /// Records the first node closer than Tolerance as (true, node Id) and stops, else no
+        /// overlap, so each point is judged by its own.
         /// </summary>
         private void _ptOverlapsExistingNodes(Model model, ForceSet forceSet, Point3d pt)
         {
+            forceSet.Overlap = new Tuple<bool, int>(false, -1);
             foreach (Node node in model.Nodes)
             {
                 if (node.Coord.DistanceTo(pt) < Tolerance)
