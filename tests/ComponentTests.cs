@@ -151,6 +151,8 @@ public class ComponentTests
         Assert.Equal("Seed", component.Params.Input[4].NickName);
         component.Params.Input[4].SetPersistentData(7);
         Assert.Equal(7, Rules(Solve(component)).Single().seedNumber);
+        Retype(component.Params.Input[0], 3, 0);
+        Assert.Equal(new[] { ForceSelectionRule.Oldest, ForceSelectionRule.Random }, Rules(Solve(component)).Select(r => r.forceSelectionRule).ToArray());
 
         Retype(component.Params.Input[0], 13);
         Solve(component);
@@ -167,6 +169,7 @@ public class ComponentTests
     [Theory]
     [InlineData(new[] { 3 }, new[] { true, false }, new[] { true, false })]
     [InlineData(new[] { 3, 4, 5 }, new[] { true }, new[] { true, true, true })]
+    [InlineData(new[] { 3, 4 }, new bool[0], new[] { false, false })]
     public void P5_FlipBroadcast(int[] rules, bool[] flip, bool[] expected)
     {
         var component = Place<ConstructRuleForceSelection>(rules, 1, 0, flip);

@@ -153,8 +153,7 @@ namespace LibraGH.Integration
             Params.Input[1].WireDisplay = GH_ParamWireDisplay.faint;
             Params.Input[2].WireDisplay = GH_ParamWireDisplay.faint;
             Params.Input[3].WireDisplay = GH_ParamWireDisplay.faint;
-            // Only Flip is optional. With no flip data the list stays empty, and the count checks
-            // below decide what happens.
+            // Only Flip is optional. With no flip data no rule is flipped.
             Params.Input[3].Optional = true;
         }
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -253,11 +252,14 @@ namespace LibraGH.Integration
                 flip = @bool;
 
             // Lists are matched by broadcasting a single value over the longer list: 1 flip with 3
-            // rules gives 3 copies of that flip. Unequal lengths longer than one are rejected.
+            // rules gives 3 copies of that flip, and no flip gives false for each rule. Unequal
+            // lengths longer than one are rejected.
             if(flip.Count != fSRules.Count)
             {
                 // repeat a single value to match the length of the other list
-                if (flip.Count == 1 && fSRules.Count > 1)
+                if (flip.Count == 0)
+                    flip = Enumerable.Repeat(false, fSRules.Count).ToList();
+                else if (flip.Count == 1 && fSRules.Count > 1)
                     flip = Enumerable.Repeat(flip[0], fSRules.Count).ToList();
                 else if (flip.Count > 1 && fSRules.Count == 1)
                     fSRules = Enumerable.Repeat(fSRules[0], flip.Count).ToList();
@@ -301,7 +303,7 @@ namespace LibraGH.Integration
 
                     constructList.Add(new ForceSelection(fSRules[i], type, config, seed, flip[i]));
                 }
-                else if(Params.Input.Count == 4)
+                else
                     constructList.Add(new ForceSelection(fSRules[i], type, config, flip[i]));
             }
 
