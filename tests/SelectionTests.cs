@@ -62,6 +62,15 @@ namespace Tests
             Assert.False(diverge.IsPtInside(new Point3d(5, 2.5, 0), false));
             Assert.False(diverge.IsPtInside(new Point3d(5, 6.5, 0), false));
 
+            // no minimum leaves nothing out, alone or measured from Point2 of a peripheral pair
+            Model p = Loaded("R", 2, 5, -1, 0, 5, 2, 0, -1);
+            foreach (var set in new[] { Single(m), new ForceSet(p.ForceIdToObjects()[0], p.ForceIdToObjects()[1], TopologicalConfiguration.Peripheral) })
+            {
+                diverge = set.ConstrainedDomain(EntropyRate.Diverge, Of("R"), Bounded(0, 4));
+                Assert.Equal(32 * Math.PI / 3 + 2 * Math.Sqrt(12), AreaMassProperties.Compute(Assert.Single(diverge.FlatRegionsIn)).Area, 1);
+                Assert.Empty(diverge.FlatRegionsOut);
+            }
+
             // right below the reflex corner the whole of L is in sight
             m = Loaded("L", Monomial);
             Domain seen = Single(m).ConstructDomain(EntropyRate.Diverge, m.DesignDomain);
@@ -90,6 +99,35 @@ namespace Tests
             var points = Pair(m).ConstrainedDomain(EntropyRate.Stagnate, m.DesignDomain, new TransformationConstraint(new List<double> { 2, 4 })).PointsIn;
             Assert.Equal(new[] { Math.Round(4 - Math.Sqrt(12), 3), 1, 5, 7 }, points.Select(p => Math.Round(p.X, 3)));
             Assert.All(points, p => Assert.Equal(5, p.Y, 6));
+        }
+
+        // Loads (2,1) toward -y and (8,5) toward -x: the void hides y 2..8 of x = 2 from (8,5), so
+        // the pair stagnates on two pieces; bars of 1..7.5 keep only y 8..8.5.
+        [Fact]
+        public void PairStagnationLengthsMeasureAlongTheWholeLine()
+        {
+            Model m = Loaded("RV", 2, 1, 0, -1, 8, 5, -1, 0);
+            Assert.Equal(2, Pair(m).ConstructDomain(EntropyRate.Stagnate, m.DesignDomain).SegmentsIn.Length);
+            LineCurve kept = Assert.Single(Pair(m).ConstrainedDomain(EntropyRate.Stagnate, m.DesignDomain, Bounded(1, 7.5)).SegmentsIn);
+            Assert.Equal(0, kept.PointAtStart.DistanceTo(new Point3d(2, 8, 0)), 4);
+            Assert.Equal(0, kept.PointAtEnd.DistanceTo(new Point3d(2, 8.5, 0)), 4);
+        }
+
+        // A peripheral pair stagnates from Point2 on the line that N1 turns toward Point1, here the
+        // diagonal through (5,5); at the corner (0,0) the load's own line would miss R.
+        [Fact]
+        public void PeripheralPredefinedLengthsLieOnTheTurnedLine()
+        {
+            foreach (var c in new[] { new { loads = new double[] { 2, 5, -1, 0, 5, 5, 0, 1 }, n1 = 1.0, count = 4 }, new { loads = new double[] { 5, 5, 0, 1, 0, 0, -1, 1 }, n1 = 3.0, count = 2 } })
+            {
+                Model m = Loaded("R", c.loads);
+                var set = new ForceSet(m.ForceIdToObjects()[0], m.ForceIdToObjects()[1], TopologicalConfiguration.Peripheral) { N1 = c.n1 };
+                LineCurve line = Assert.Single(set.ConstructDomain(EntropyRate.Stagnate, m.DesignDomain).SegmentsIn);
+                var points = set.ConstrainedDomain(EntropyRate.Stagnate, m.DesignDomain, new TransformationConstraint(new List<double> { 2, 3 })).PointsIn;
+                Assert.Equal(c.count, points.Length);
+                Assert.All(points, p => Assert.Contains(Math.Round(p.DistanceTo(set.Point2.Coord), 6), new[] { 2.0, 3.0 }));
+                Assert.All(points, p => Assert.True(GeometryLib.Geometry.IsPtOnSegment(p, line)));
+            }
         }
 
         // L5
@@ -154,6 +192,25 @@ namespace Tests
                 Assert.Equal(new Point3d(3, 8, 0), Assert.Single(set.EntropyRateDomain(EntropyRate.Converge, m.DesignDomain).PointsIn));
                 Assert.Equal(domain == "L", set.ConstructDomain(EntropyRate.Converge, m.DesignDomain).IsEmpty);
             }
+
+            // the L2 pair on R tilted by 30 degrees about the x axis meets at the tilted (5,5)
+            Func<double, double, Point3d> tilt = (x, y) => new Point3d(x, y * Math.Cos(Math.PI / 6), y * Math.Sin(Math.PI / 6));
+            m = new Model(RegionDomain(new PolylineCurve(new[] { tilt(0, 0), tilt(10, 0), tilt(10, 10), tilt(0, 10), tilt(0, 0) })),
+                new List<Point3d> { tilt(2, 2), tilt(8, 2) }, new List<Vector3d> { (Vector3d)tilt(-1, -1), (Vector3d)tilt(1, -1) });
+            Assert.Equal(0, tilt(5, 5).DistanceTo(Assert.Single(Pair(m).EntropyRateDomain(EntropyRate.Converge, m.DesignDomain).PointsIn)), 9);
+        }
+
+        // Force1 at (2,5) along x meets the plane of Force2 at (8,2), acting out of R, and the bar
+        // (8,2)-(8,8) at (8,5): bar1 is 6 long, bar2 only 3.
+        [Fact]
+        public void ThreeForcesMeetOnlyWhereEachBarCanReachTheMinimum()
+        {
+            var m = new Model(Of("R"), new List<Point3d> { new Point3d(2, 5, 0), new Point3d(8, 2, 0), new Point3d(8, 8, 0) },
+                new List<Vector3d> { new Vector3d(-1, 0, 0), new Vector3d(0, 0, -1), new Vector3d(0, -1, 0) });
+            List<Force> f = m.ForceIdToObjects();
+            Func<double, Domain> constrained = min => new ForceSet(f[0], f[1], f[2], TopologicalConfiguration.Inbetween).ConstrainedDomain(EntropyRate.Converge, m.DesignDomain, Bounded(min, 10));
+            Assert.Equal("4,5,0>8,5,0 8,4,0>8,5,0 8,2,0>8,8,0", Ends(constrained(2)));
+            Assert.True(constrained(4).IsEmpty);
         }
 
         // Each rule's first candidate; every candidate is valid here, so it is the one selected.

@@ -300,7 +300,7 @@ namespace LibraLib
             // When both normals point the same way the meeting point lies ahead of pt1 along dir1.
             // In the example they do, so interPt=(2,0,0), which lies on the vertical line x=2
             // through pt2. Opposite normals put the meeting point behind pt1.
-            if (normVec12.Equals(normDir))
+            if (Geometry.VecDotProd(normVec12, normDir) > 0)
                 interPt = pt1 + displacement;
             else
                 interPt = pt1 - displacement;
@@ -519,6 +519,9 @@ namespace LibraLib
             Point3d convergePt = forceSet.EntropyRateDomain[0].PointsIn[0];
             LineCurve bar1 = new LineCurve(forceSet.Point1.Coord, convergePt);
             LineCurve bar2 = new LineCurve(forceSet.Point2.Coord, convergePt);
+            // A bar shorter than minimumLength has no allowed stretch, so the point is ruled out.
+            if (bar1.GetLength() < constraint.minimumLength || bar2.GetLength() < constraint.minimumLength)
+                return new LibraLib.Domain();
             // Both bars run from the force point toward convergePt, so PointAtLength measures from
             // the force point.
             Point3d bar1MinPt = bar1.PointAtLength(constraint.minimumLength);
@@ -629,17 +632,19 @@ namespace LibraLib
                 // points are only as exact as that mesh. The keys are line parameters, so newPts
                 // stays ordered along the bisector.
                 var newIntersectPts = Intersection.MeshLine(Mesh.CreateFromSphere(new Sphere(forceSet.Point1.Coord, constraint.minimumLength), 12, 12), line, out int[] faceIds);
-                // SortedList.Add throws on a duplicate key. Two mesh hits at the same parameter
-                // would throw here, because this loop has no guard.
+                // Two mesh hits at the same parameter, such as a crossing on a mesh edge, are
+                // added once.
                 foreach (Point3d pt in newIntersectPts)
-                    newPts.Add(line.ClosestParameter(pt), pt);
+                    if (!newPts.ContainsKey(line.ClosestParameter(pt)))
+                        newPts.Add(line.ClosestParameter(pt), pt);
             }
             // If closest point is less than max length, find intersection point
             if (closestDist <= constraint.maximumLength)
             {
                 var newIntersectPts = Intersection.MeshLine(Mesh.CreateFromSphere(new Sphere(forceSet.Point1.Coord, constraint.maximumLength), 12, 12), line, out int[] faceIds);
                 foreach (Point3d pt in newIntersectPts)
-                    newPts.Add(line.ClosestParameter(pt), pt);
+                    if (!newPts.ContainsKey(line.ClosestParameter(pt)))
+                        newPts.Add(line.ClosestParameter(pt), pt);
             }
 
             // Without any sphere crossing there is nothing to split, and an empty Domain is
@@ -1148,9 +1153,9 @@ namespace LibraLib
             // can satisfy Point2's bound.
             if (closestDist <= constraint.maximumLength)
             {
-                // Normalized steps are measured on the first piece only. The piece and the
-                // spanning line share a parameter scale only when there is a single piece.
-                LineCurve pt1Seg = new LineCurve(segmentsIn[0].PointAtStart, segmentsIn[0].PointAtEnd);
+                // Normalized steps are measured on the spanning line, the scale of forcePtParam
+                // and of the keys.
+                LineCurve pt1Seg = new LineCurve(line.From, line.To);
                 double forcePtParam = line.ClosestParameter(forceSet.Point1.Coord);
                 double lineLength = pt1Seg.GetLength();
                 double minLengthParamInterval = constraint.minimumLength / lineLength;
@@ -1261,7 +1266,9 @@ namespace LibraLib
                 }
                 catch { }
 
-                var inOut = _inOutSegsFromSortedColinearPts_ConstrainedBarLengths(newPts.Values.ToArray(), forceSet, constraint, domain);
+                // Midpoints are tested against the pieces themselves, so the gaps between them,
+                // which Point2 cannot see, are dropped.
+                var inOut = _inOutSegsFromSortedColinearPts_ConstrainedBarLengths(newPts.Values.ToArray(), forceSet, constraint, new Domain(new Point3d[] { }, new Point3d[] { }, segmentsIn, new LineCurve[] { }, new Curve[] { }, new Curve[] { }, true));
 
                 return new LibraLib.Domain(new Point3d[] { }, new Point3d[] { }, inOut.Item1, new LineCurve[] { }, new Curve[] { }, new Curve[] { }, true);
             }
@@ -1479,6 +1486,8 @@ namespace LibraLib
         private static LibraLib.Domain _constrainedPredefinedBars_StagnationDomain2F_Peripheral(this ForceSet forceSet, TransformationConstraint constraint, Domain domain)
         {
             ForceSet tF = new ForceSet(forceSet.Force2);
+            // The temporary set keeps the adjusted peripheral line, not one along Force2 itself.
+            tF.EntropyRateDomain[1] = forceSet.EntropyRateDomain[1];
             return _constrainedPredefinedBars_StagnationDomain1F(tF, constraint, domain);
         }
         #endregion
@@ -1812,11 +1821,11 @@ namespace LibraLib
                 Plane plane = Geometry.PlaneFromRegion(domain.MasterRegion);
                 var constraintCircle = _getConstrainedCircle(plane, forceSet.Point1.Coord, constraint);
                 Curve[] possibleIntX = new Curve[] { constraintCircle.Item1.ToNurbsCurve() };
-                Curve[] impossibleIntX = new Curve[] { constraintCircle.Item2.ToNurbsCurve() };
+                Curve[] impossibleIntX = constraintCircle.Item2.IsValid ? new Curve[] { constraintCircle.Item2.ToNurbsCurve() } : new Curve[] { };
                 Curve[] constrainedEquation = Geometry.IntersectionRegionRegion(possibleIntX, forceSet.ConstructabilityDomain[2].FlatRegionsIn, plane);
                 Curve[] outD = new Curve[] { };
-                // impossibleIntX always holds one curve here, so the difference always runs. When
-                // min is within tolerance, that curve comes from an empty Circle.
+                // impossibleIntX is empty when min is within tolerance, since the min circle is then
+                // a default, invalid Circle, and the difference is skipped.
                 if (impossibleIntX.Length != 0)
                     outD = Geometry.DifferenceRegionRegion(constrainedEquation, impossibleIntX, plane);
                 else
@@ -1859,7 +1868,7 @@ namespace LibraLib
                 Plane plane = Geometry.PlaneFromRegion(domain.MasterRegion);
                 var constraintCircle = _getConstrainedCircle(plane, forceSet.Point2.Coord, constraint);
                 Curve[] possibleIntX = new Curve[] { constraintCircle.Item1.ToNurbsCurve() };
-                Curve[] impossibleIntX = new Curve[] { constraintCircle.Item2.ToNurbsCurve() };
+                Curve[] impossibleIntX = constraintCircle.Item2.IsValid ? new Curve[] { constraintCircle.Item2.ToNurbsCurve() } : new Curve[] { };
                 Curve[] constrainedEquation = Geometry.IntersectionRegionRegion(possibleIntX, forceSet.ConstructabilityDomain[2].FlatRegionsIn, plane);
                 Curve[] outD = new Curve[] { };
                 if (impossibleIntX.Length != 0)
