@@ -27,6 +27,9 @@ namespace Tests
         internal static Domain RegionDomain(Curve master, params Curve[] voids) =>
             new Domain(new Point3d[0], new Point3d[0], new LineCurve[0], new LineCurve[0], new Curve[] { master }, voids, true);
 
+        internal static Domain SegmentDomain(double x0, double y0, double x1, double y1) =>
+            new Domain(new Point3d[0], new Point3d[0], new[] { new LineCurve(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0)) }, new LineCurve[0], new Curve[0], new Curve[0], true);
+
         /// <summary>Loads given as (x, y, vx, vy) in the plane of R.</summary>
         internal static Model LoadedModel(params double[] loads) => LoadedModel(RegionDomain(R), loads);
 
@@ -77,6 +80,22 @@ namespace Tests
             Assert.True(domain.IsPtInside(new Point3d(2, 2, 0), true));
             Assert.False(domain.IsPtInside(new Point3d(10, 5, 0), true));
             Assert.True(domain.IsPtInside(new Point3d(10, 5, 0), false));
+        }
+
+        [Fact]
+        public void IntersectingDomainsKeepsWhatBothHoldOnceInEitherOrder()
+        {
+            Func<Domain, string> ends = d => string.Join(" ", d.SegmentsIn.Select(s => s.PointAtStart + ">" + s.PointAtEnd));
+            Domain seg = SegmentDomain(2, 2, 8, 2);
+            Domain twoRegions = new Domain(new Point3d[0], new Point3d[0], new LineCurve[0], new LineCurve[0], new Curve[] { R, Poly(1, 1, 9, 1, 9, 3, 1, 3, 1, 1) }, new Curve[0], true);
+            Assert.Equal("2,2,0>8,2,0", ends(Domain.IntersectionDomainDomain(RegionDomain(R), seg)));
+            Assert.Equal("2,2,0>8,2,0", ends(Domain.IntersectionDomainDomain(seg, twoRegions)));
+            var pts = new Domain(new[] { new Point3d(2, 2, 0), new Point3d(3, 3, 0) }, new Point3d[0], new LineCurve[0], new LineCurve[0], new Curve[0], new Curve[0], true);
+            Assert.Equal(2, Domain.IntersectionDomainDomain(RegionDomain(R), pts).PointsIn.Length);
+
+            Domain inLonger = Domain.IntersectionDomainDomain(SegmentDomain(3, 2, 6, 2), SegmentDomain(0, 2, 10, 2));
+            Assert.Equal("3,2,0>6,2,0", ends(inLonger));
+            Assert.Empty(inLonger.PointsIn);
         }
 
         [Fact]

@@ -818,7 +818,7 @@ namespace LibraLib
                             Point3d projStart = seg.PointAt(paramStart);
                             Point3d projEnd = seg.PointAt(paramEnd);
                             Tuple<bool, Point3d> segSegInt = Geometry.IntersectionSegmentSegment(seg, otherSeg);
-                            if (projStart.DistanceTo(projEnd) > Tolerance && projStart.DistanceTo(otherStart) < Tolerance && projEnd.DistanceTo(otherEnd) < Tolerance)
+                            if (projStart.DistanceTo(projEnd) > Tolerance && Geometry.IsSegOnLine(otherSeg, seg.Line))
                             {
                                 segsIn.Add(new LineCurve(projStart, projEnd));
                             }
@@ -854,7 +854,7 @@ namespace LibraLib
                             Point3d projStart = seg.PointAt(paramStart);
                             Point3d projEnd = seg.PointAt(paramEnd);
                             Tuple<bool, Point3d> segSegInt = Geometry.IntersectionSegmentSegment(seg, otherSeg);
-                            if (projStart.DistanceTo(projEnd) > Tolerance && projStart.DistanceTo(otherStart) < Tolerance && projEnd.DistanceTo(otherEnd) < Tolerance)
+                            if (projStart.DistanceTo(projEnd) > Tolerance && Geometry.IsSegOnLine(otherSeg, seg.Line))
                             {
                                 segsOut.Add(new LineCurve(projStart, projEnd));
                             }
@@ -907,7 +907,15 @@ namespace LibraLib
             // Planar Regions - points
             foreach (Point3d pt in domain.PointsIn)
             {
-                if (other_domain.IsPtInside(pt, false))
+                if (other_domain.IsPtInside(pt, false) && !ptsIn.Contains(pt))
+                {
+                    ptsIn.Add(pt);
+                }
+            }
+
+            foreach (Point3d pt in other_domain.PointsIn)
+            {
+                if (domain.IsPtInside(pt, false) && !ptsIn.Contains(pt))
                 {
                     ptsIn.Add(pt);
                 }
@@ -921,6 +929,20 @@ namespace LibraLib
                     if (crvInt.Count == 0 && Geometry.IsPtInsideRegion(seg.PointAtStart, freg, false))
                     {
                         segsIn.Add(seg);
+                        break;
+                    }
+                }
+            }
+
+            foreach (LineCurve seg in other_domain.SegmentsIn)
+            {
+                foreach (Curve freg in domain.FlatRegionsIn)
+                {
+                    CurveIntersections crvInt = Intersection.CurveCurve(seg, freg, Tolerance, Tolerance);
+                    if (crvInt.Count == 0 && Geometry.IsPtInsideRegion(seg.PointAtStart, freg, false))
+                    {
+                        segsIn.Add(seg);
+                        break;
                     }
                 }
             }
@@ -964,7 +986,7 @@ namespace LibraLib
             {
                 foreach (Point3d pt in domain.PointsIn)
                 {
-                    if (other_domain.IsPtInside(pt, false))
+                    if (other_domain.IsPtInside(pt, false) && !new_pts_in.Contains(pt))
                     {
                         new_pts_in.Add(pt);
                     }
@@ -975,7 +997,7 @@ namespace LibraLib
             {
                 foreach (Point3d pt in other_domain.PointsIn)
                 {
-                    if (domain.IsPtInside(pt, false))
+                    if (domain.IsPtInside(pt, false) && !new_pts_in.Contains(pt))
                     {
                         new_pts_in.Add(pt);
                     }
@@ -1118,7 +1140,7 @@ namespace LibraLib
                         Tuple<bool, Point3d[]> lineRegIntPts = Geometry.IntersectionLineRegion(line, reg);
                         if (lineRegIntPts.Item1)
                         {
-                            if (lineRegIntPts.Item2.Length == 1 && !pts_in.Contains(lineRegIntPts.Item2[0]))
+                            if (lineRegIntPts.Item2.Length == 1 && !pts_out.Contains(lineRegIntPts.Item2[0]))
                             {
                                 pts_out.Add(lineRegIntPts.Item2[0]);
                             }
@@ -1284,7 +1306,8 @@ namespace LibraLib
 
         internal static Domain PerpendicularBisector(Domain domain, Point3d pt1, Point3d pt2)
         {
-            if (!domain.IsPlanar)
+            // Without regions the domain has no DomainPlane, so its part in the bisecting plane is taken.
+            if (!domain.IsPlanar || domain.FlatRegionsIn.Length == 0)
             {
                 return _perpendicularBisectorPlane(domain, pt1, pt2);
             }
@@ -1301,14 +1324,17 @@ namespace LibraLib
         }
 
         /// <summary>
-        /// The part of a non-planar domain that lies in the plane bisecting pt1-pt2: its points in
-        /// that plane and the points where its segments cross it.
+        /// The part of a non-planar domain, or of one without regions, that lies in the plane
+        /// bisecting pt1-pt2: its points and segments in that plane and the points where its other
+        /// segments cross it.
         /// </summary>
         private static Domain _perpendicularBisectorPlane(Domain domain, Point3d pt1, Point3d pt2)
         {
             Plane plane = new Plane(Geometry.MidPt(pt1, pt2), pt2 - pt1);
             return new Domain(_ptsInPlane(domain.PointsIn, domain.SegmentsIn, plane), _ptsInPlane(domain.PointsOut, domain.SegmentsOut, plane),
-                new LineCurve[0], new LineCurve[0], new Curve[0], new Curve[0], false);
+                domain.SegmentsIn.Where(seg => seg.PointAtStart.IsPtOnPlane(plane) && seg.PointAtEnd.IsPtOnPlane(plane)).ToArray(),
+                domain.SegmentsOut.Where(seg => seg.PointAtStart.IsPtOnPlane(plane) && seg.PointAtEnd.IsPtOnPlane(plane)).ToArray(),
+                new Curve[0], new Curve[0], false);
         }
 
         private static Point3d[] _ptsInPlane(Point3d[] pts, LineCurve[] segs, Plane plane)

@@ -780,8 +780,8 @@ namespace GeometryLib
     {
       Rhino.Geometry.Intersect.CurveIntersections ci = Rhino.Geometry.Intersect.Intersection.CurveCurve(seg1,seg2,Tolerance,Tolerance);
 
-      // CurveCurve may return null, which this loop does not test, unlike TrimByCircle.
-      for (int i = 0; i < ci.Count; i++)
+      // CurveCurve may return null, which this loop tests, like TrimByCircle.
+      for (int i = 0; ci != null && i < ci.Count; i++)
       {
         Point3d ptA = ci[i].PointA;
         if (ptA.DistanceTo(ci[i].PointB) < Tolerance)
