@@ -194,6 +194,22 @@ namespace Tests
             Assert.All(model.Nodes.SelectMany(n => n.ConnectedForces), f => Assert.True(model.Contains(f)));
         }
 
+        [Fact]
+        public void ATrinomialStepOnTheThirdAnchorTiesItToTheOtherTwo()
+        {
+            Model model = LoadedModel(2, 2, 0, -1, 8, 2, 0, -1, 5, 8, 0, 1);
+            ForceSet forceSet = model.BuildForceSet(model.ForceIdToObjects(), TopologicalConfiguration.Central);
+            Vector[] results = StepVectors(7, new Vector(1, 2, 0));
+            results[8] = new Vector(-1, 2, 0);
+
+            model.UpdateModel(results, forceSet, forceSet.Point3.Coord);
+
+            Assert.Equal(new[] { forceSet.Point1, forceSet.Point2 }, forceSet.Point3.ConnectedNodes);
+            Assert.Equal(2, model.NumberBars);
+            Assert.Equal("0,-1,0@5,8,0", Interim(model));
+            Assert.False(model.Contains(forceSet.Force1) || model.Contains(forceSet.Force2));
+        }
+
         internal static Model ModelWithHistory()
         {
             Model model = SteppedModel(out ForceSet forceSet);
@@ -218,18 +234,21 @@ namespace Tests
         public void HistoryIsTabulatedOneRowPerStep()
         {
             Model model = ModelWithHistory();
+            PolicyHistory first = model.PoliciesHistory[1];  // and a fourth step recorded without a constraint
+            model.UpdateRebuildInfo(StepVectors(3, new Vector(0, 1, 0)));
+            model.UpdatePoliciesHistory(new PolicyHistory(new Policy(first.forceS, first.nodeP, first.forceI, first.entR, null), first.Forceset, first.Point, first.EntR_Applied));
 
             List<string> named = model.GetTabularHistory(false);
             List<string> numbered = model.GetTabularHistory(true);
 
-            Assert.Equal(4, named.Count);
+            Assert.Equal(5, named.Count);
             Assert.StartsWith("step,force(s)_sel,", named[0]);
             Assert.StartsWith("0,Random,Monomial,Inbetween,False,7,UserSelectedParam,0.8,-,0,Random,", named[1]);
             Assert.Contains(",Stagnate,Stagnate,BoundedBarLengths,1,4,", named[1]);
             // the constraint column: its type's name, or its code when numbered, in every row's own field
             Assert.All(named.Concat(numbered), row => Assert.Equal(52, row.Split(',').Length));
-            Assert.Equal(new[] { "BoundedBarLengths", "PredefinedBars", "-" }, named.Skip(1).Select(row => row.Split(',')[16]));
-            Assert.Equal(new[] { "0", "1", "-" }, numbered.Skip(1).Select(row => row.Split(',')[16]));
+            Assert.Equal(new[] { "BoundedBarLengths", "PredefinedBars", "-", "-" }, named.Skip(1).Select(row => row.Split(',')[16]));
+            Assert.Equal(new[] { "0", "1", "-", "-" }, numbered.Skip(1).Select(row => row.Split(',')[16]));
             Assert.StartsWith("1,ProximityToUserSelectedPoint,Binomial,Peripheral,True,-,UserSelectedPt,-,[5-9-0],0,UserDefinedMagnitude,1.5,-2.5,", named[2]);
             Assert.EndsWith(",5,9,0", named[2]);
             Assert.StartsWith("0,0,1,0,False,7,1,0.8,", numbered[1]);
@@ -331,8 +350,40 @@ namespace Tests
             Assert.Same(bar, model.GetBars("0-1").ToArray().Single());
             Assert.Same(bar, model.GetBars("1-0").ToArray().Single());
             Assert.Equal("'0-1'(" + StringRoutines.MULTIPLICATION + "1)", model.GetBars("1-0").ToSummaryString());
+            Assert.Same(bar, model["1-0"].ToArray().Single());
             model.CreateBar(model.Nodes[1], model.Nodes[0]);
             Assert.Equal("'0-1'(" + StringRoutines.MULTIPLICATION + "2)", model.GetBars("0-1").ToSummaryString());
+        }
+
+        [Fact]
+        public void AStorageCopiedOrJoinedKeepsEveryElementInOrder()
+        {
+            Model model = new Model();
+            Node[] nodes = Enumerable.Range(0, 4).Select(i => model.CreateNode(new Point3d(i, 0, 0))).ToArray();
+            Storage<Node> storage = new[] { nodes[0] }.ToStorage();
+            var copy = new Storage<Node>(storage);
+            storage.Add(nodes[1]);
+            copy.Add(nodes[2]);
+
+            Assert.Equal(new[] { nodes[0], nodes[1] }, storage.ToOrderedList());
+            Assert.Equal(new[] { nodes[0], nodes[2] }, copy.ToOrderedList());
+
+            storage.AddRange(copy);
+            storage.Add(nodes[3]);
+
+            Assert.Equal(nodes, storage.ToOrderedList());
+            Assert.Same(nodes[3], storage.LastElement);
+        }
+
+        [Fact]
+        public void ASequenceComparerFindsAnEqualList()
+        {
+            var comparer = new SequenceComparerCustom(new[] { true, false });
+            var sorted = new List<IList<double>> { new double[] { 2, 1 }, new double[] { 1, 2 }, new double[] { 1, 3 } };
+            sorted.Sort(comparer);
+
+            Assert.Equal(new[] { 1.0, 3 }, sorted[0]);
+            Assert.Equal(1, sorted.BinarySearch(new double[] { 1, 2 }, comparer));
         }
     }
 }

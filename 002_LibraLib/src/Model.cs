@@ -662,6 +662,15 @@ namespace LibraLib
                     {
                         _addSingleForce(f_d, node3, false);
                     }
+                    if (b_4.Norm != 0) { _addSingleEdgeBar(b_4, node3, node1); _rhinoBars.Add(new LineCurve(node3.Coord, node1.Coord)); }
+                    if (b_5.Norm != 0) { _addSingleEdgeBar(b_5, node3, node2); _rhinoBars.Add(new LineCurve(node3.Coord, node2.Coord)); }
+
+                    int id1 = forceSet.Force1.Id;
+                    if (_temp.Contains(id1)) { _temp.Remove(id1); }
+                    int id2 = forceSet.Force2.Id;
+                    if (_temp.Contains(id2)) { _temp.Remove(id2); }
+                    RemoveForce(forceSet.Force1);
+                    RemoveForce(forceSet.Force2);
                 }
                 else
                 {
@@ -928,8 +937,8 @@ namespace LibraLib
                         ((int)policy.entR-1).ToString() + "," +
                         ((int)policy.EntR_Applied-1).ToString() + ",";
                     }
-                    // With no constraint, the three constraint columns are omitted, so such a row
-                    // has three fewer fields than the header.
+                    // With no constraint, or one without lengths, the three constraint columns hold
+                    // "-", so every row has as many fields as the header.
                     if (policy.constraint != null)
                     {
                         if (policy.constraint.Type == ConstraintType.BoundedBarLengths || policy.constraint.Type == ConstraintType.PredefinedBars)
@@ -941,6 +950,10 @@ namespace LibraLib
                         {
                             line_ = line_ + "-,-,-,";
                         }
+                    }
+                    else
+                    {
+                        line_ = line_ + "-,-,-,";
                     }
 
                     // Writes the ten recorded step vectors as X, Y and Z columns, rounded to 4
@@ -1373,9 +1386,9 @@ namespace LibraLib
             get
             {
                 Storage<Element> elements = new Storage<Element>();
-                elements.AddRange(StorageUtil.Convert<Node, Element>(_nodes.GetByName(name)));
-                elements.AddRange(StorageUtil.Convert<Bar, Element>(_bars.GetByName(name)));
-                elements.AddRange(StorageUtil.Convert<Force, Element>(_forces.GetByName(name)));
+                elements.AddRange(StorageUtil.Convert<Node, Element>(_nodes.GetByName(name) ?? new Storage<Node>()));
+                elements.AddRange(StorageUtil.Convert<Bar, Element>(_bars.GetByName(name) ?? new Storage<Bar>()));
+                elements.AddRange(StorageUtil.Convert<Force, Element>(_forces.GetByName(name) ?? new Storage<Force>()));
                 return elements;
             }
         }
@@ -1456,7 +1469,7 @@ namespace LibraLib
         /// <summary>
         /// A node's default name is the node count before it is added, so the third node is named
         /// "2". A bar is named from its end node names, such as "3-5". A force is named "F_" plus
-        /// the force count.
+        /// the force count, or the next number above it that no force holds yet.
         /// </summary>
         private string GetNextDefaultName(Element e)
         {
@@ -1470,7 +1483,9 @@ namespace LibraLib
                     return bar.StartNode.Name + "-" + bar.EndNode.Name;
                 
                 case Force force:
-                    return forcePrefix + _forces.Count.ToString();
+                    int number = _forces.Count;
+                    while (_forces.Contains(forcePrefix + number.ToString())) { number++; }
+                    return forcePrefix + number.ToString();
                 
                 default:
                     throw new InvalidOperationException("The object e is not supported");

@@ -61,7 +61,7 @@ namespace LibraLib
 
             //all sequential comparisons of all equal valued indices completed so they are equal in all 
             //sequential comparisons
-            return 1;
+            return 0;
         }
     }
 

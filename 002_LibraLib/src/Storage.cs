@@ -39,14 +39,14 @@ namespace LibraLib
             sequence = new Dictionary<int, int>(capacity);
         }
         /// <summary>
-        /// Shares the three dictionaries with the source rather than copying them, so adding or
-        /// removing through either storage shows up in both. Use Copy() for an independent store.
+        /// Copies the three dictionaries of the source, keeping its slots, so adding or removing
+        /// through either storage leaves the other unchanged. The elements themselves are shared.
         /// </summary>
         public Storage(Storage<E> storage_to_copy) // where, no doubt 'E':Element. Cannot copy a type-agnostic Storage object into another storage of given type
         {
-            this.storage = storage_to_copy.storage;
-            this.map = storage_to_copy.map;
-            this.sequence = storage_to_copy.sequence;
+            this.storage = new Dictionary<int, E>(storage_to_copy.storage);
+            this.map = storage_to_copy.map.ToDictionary(x => x.Key, x => new HashSet<int>(x.Value));
+            this.sequence = new Dictionary<int, int>(storage_to_copy.sequence);
             this.last_position = storage_to_copy.last_position;
         }
 
@@ -120,15 +120,12 @@ namespace LibraLib
             AddRange(to_add, out a);
         }
         /// <summary>
-        /// Pushes this storage's entries into other, not the reverse. Dictionary.Add throws on any
-        /// Id, name or slot already in other, and the name sets are shared by reference between
-        /// both stores.
+        /// Adds other's elements to this storage in other's order, each taking the next slot here;
+        /// an element whose Id is already present is skipped, as in Add.
         /// </summary>
         public void AddRange(Storage<E> other)
         {
-            this.storage.ToList().ForEach(x => other.storage.Add((int)x.Key, (E)x.Value));
-            this.map.ToList().ForEach(x => other.map.Add((string)x.Key, (HashSet<int>)x.Value));
-            this.sequence.ToList().ForEach(x => other.sequence.Add((int)x.Key, (int)x.Value));
+            this.AddRange(other.ToOrderedList());
         }
 
 
