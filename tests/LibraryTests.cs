@@ -258,10 +258,31 @@ namespace Tests
             Assert.Equal("[[1,0],\n[0,1]]", graph.DegreeM(new List<int> { 1, 1 }));
         }
 
+        // A triangle (2,2), (8,2), (5,6) with loads (0,1), (0,1) and two of (0,-1) on its top node.
+        [Fact]
+        public void GraphAddsTheLoadsOnOneNode()
+        {
+            Model model = LoadedModel(2, 2, 0, 1, 8, 2, 0, 1, 5, 6, 0, -1);
+            Node[] n = model.Nodes;
+            model.CreateBar(n[0], n[1]);
+            model.CreateBar(n[1], n[2]);
+            model.CreateBar(n[2], n[0]);
+            model.CreateForce(new Vector(0, -1, 0), n[2], true);
+
+            var graph = new Graph(model);
+
+            Assert.Equal(new[] { -0.75, 1.25, 1.25 }, graph.StaticEquilbriumSolver().Select(x => Math.Round(x, 9)));
+            Assert.Equal(new[] { -0.75, 1.25, 1.25 }, graph.ImposedStaticEquilibriumSolver(new List<int> { 0 }, new List<double> { -0.75 }).Select(x => Math.Round(x, 9)));
+        }
+
         [Fact]
         public void ModelGooWritesAndReadsTheWholeModel()
         {
             Model model = ModelWithHistory();
+            var step4 = new Policy(new ForceSelection(ForceSetType.Monomial, TopologicalConfiguration.Inbetween, 0.5), new NodePlacement(0.5, 0.8),
+                new ForceIndeterminacies(1, 1), EntropyRate.Stagnate, new TransformationConstraint());
+            model.UpdateRebuildInfo(StepVectors(3, new Vector(0, 1, 0)));
+            model.UpdatePoliciesHistory(new PolicyHistory(step4, model.BuildForceSet(model.ForceIdToObjects(), TopologicalConfiguration.Inbetween), new Point3d(5, 8, 0), EntropyRate.Stagnate));
             var chunk = new GH_Chunk();
             Assert.True(new ModelGoo(model).Write(chunk));
 
@@ -283,6 +304,7 @@ namespace Tests
             Assert.Equal(new List<double> { 2, 3 }, second.constraint.predefinedLengths);
             ForceSet given = read.PoliciesHistory[3].forceS.forceSet;
             Assert.Equal((ForceSetType.Monomial, new Point3d(5, 2, 0)), (given.Type, given.Point1.Coord));
+            Assert.Equal((ForceSelectionRule.IndexExplicit, 0.5), (read.PoliciesHistory[4].forceS.forceSelectionRule, read.PoliciesHistory[4].forceS.forcesetID));
 
             // the ids keep counting, so a new element is stored beside the read ones
             int nodes = read.NumberNodes;

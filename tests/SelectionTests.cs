@@ -197,10 +197,22 @@ namespace Tests
             Assert.Equal("8", Anchors(Select(new ForceSelection(ForceSetType.Monomial, TopologicalConfiguration.Inbetween, new Point3d(8, 6, 0)), m, placement, none, EntropyRate.Stagnate).Item1));
             Assert.Equal(new[] { "1", "5", "8" }, new[] { 0, 0.5, 1 }.Select(id =>
                 Anchors(new ForceSelection(ForceSetType.Monomial, TopologicalConfiguration.Inbetween, id).GetFinalForceSet_Explicit(m, placement, none, EntropyRate.Stagnate).Item1)));
+            Assert.Equal("8", Anchors(Select(new ForceSelection(ForceSetType.Monomial, TopologicalConfiguration.Inbetween, 1.0), m, placement, none, EntropyRate.Stagnate).Item1));
 
             Func<int, string> seeded = seed => Anchors(Select(new ForceSelection(ForceSelectionRule.Random, ForceSetType.Monomial, TopologicalConfiguration.Inbetween, seed), Loaded("R", Three), placement, none, EntropyRate.Stagnate).Item1);
             Assert.Equal(seeded(3), seeded(3));
             Assert.NotEqual(seeded(1), seeded(3));
+        }
+
+        // Joining the anchors themselves, a trinomial would repeat the bar (1,1)-(5,4).
+        [Fact]
+        public void NoNodeRejectsATrinomialOneOfWhoseLinksExists()
+        {
+            Model m = Loaded("R", Three);
+            List<Force> forces = m.ForceIdToObjects();
+            m.CreateBar(m.Nodes[0], m.Nodes[1]);
+            var set = new ForceSet(forces[0], forces[1], forces[2], TopologicalConfiguration.Inbetween);
+            Assert.Null(Select(new ForceSelection(set), m, new NodePlacement(NodePlacementRule.NoNode), new TransformationConstraint(), EntropyRate.Stagnate));
         }
 
         // The monomial at (5,2) under Stagnate with bars of 1..4: the domain is (5,0)-(5,1) and

@@ -163,10 +163,15 @@ namespace LibraLib
 
         /// <summary>
         /// Same two-force shortcut as the explicit path, but candidates come from the configured
-        /// rule and the choice follows the given priority.
+        /// rule and the choice follows the given priority. IndexExplicit takes the explicit path,
+        /// which picks by the id.
         /// </summary>
         public Tuple<ForceSet, EntropyRate> GetFinalForceSets(Model model, NodePlacement nodeP,TransformationConstraint constraint, TransformationPriority priority, EntropyRate eR)
         {
+            if (this.forceSelectionRule == ForceSelectionRule.IndexExplicit)
+            {
+                return GetFinalForceSet_Explicit(model, nodeP, constraint, eR);
+            }
             var tempForces = model.ForceIdToObjects();
 
             var forcesets = _sortForceSets(tempForces, model.DesignDomain);

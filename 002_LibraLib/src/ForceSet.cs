@@ -354,9 +354,9 @@ namespace LibraLib
 				case ForceSetType.Trinomial:
 					bool c12 = _areNodesConnected(this.Point1, this.Point2);      // b - a
 					bool c13 = _areNodesConnected(this.Point2, this.Point3);      // b - c
-					// A Trinomial set is rejected only when both Point1-Point2 and Point2-Point3
-					// are already linked; one existing link alone still passes.
-					if (c12 && c13) return false;
+					// A Trinomial set is rejected when Point1-Point2 or Point2-Point3 is already
+					// linked, since either existing link would be repeated.
+					if (c12 || c13) return false;
 					switch (this.Configuration)
         	        {
                 	    case TopologicalConfiguration.Inbetween:

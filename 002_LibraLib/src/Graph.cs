@@ -364,9 +364,9 @@ namespace LibraLib
 
                 // Only the size of Magnitude is used, so the sign of the load comes from Direction
                 // alone; a negative magnitude does not flip the load.
-                b[3 * index] = F.Direction.X * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
-                b[3 * index + 1] = F.Direction.Y * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
-                b[3 * index + 2] = F.Direction.Z * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
+                b[3 * index] += F.Direction.X * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
+                b[3 * index + 1] += F.Direction.Y * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
+                b[3 * index + 2] += F.Direction.Z * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
             }
 
             // Each column of A holds one bar's unit direction at its two nodes, so A has 3 rows
@@ -464,9 +464,9 @@ namespace LibraLib
             {
                 int index = Array.IndexOf(_nodes, F.Anchor);
 
-                b[3 * index] = F.Direction.X * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
-                b[3 * index + 1] = F.Direction.Y * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
-                b[3 * index + 2] = F.Direction.Z * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
+                b[3 * index] += F.Direction.X * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
+                b[3 * index + 1] += F.Direction.Y * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
+                b[3 * index + 2] += F.Direction.Z * GeometryLib.AlgebraRoutines.Abs(F.Magnitude);
             }
 
             double[][] assemblyArrayTransposed = _getAssemblyMatrixTransposed();

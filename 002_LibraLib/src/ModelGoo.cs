@@ -423,6 +423,11 @@ namespace LibraLib
                                 writer.SetInt32("ForceSelectionSeedNumber", i, (int)polhist.forceS.seedNumber);
                             }
                             catch { }
+                            try
+                            {
+                                writer.SetDouble("ForceSetID", i, (double)polhist.forceS.forcesetID);
+                            }
+                            catch { }
 
                             // The explicit force set is stored only for ManuallyExplicit, and Read
                             // reads it back only under the same rule. For any other rule, Read
@@ -1235,6 +1240,10 @@ namespace LibraLib
                             else if (forceSelectionRule == ForceSelectionRule.Random)
                             {
                                 forceSelection = new ForceSelection(forceSelectionRule, forceSetType, topologicalConfiguration, forceSelectionSeedNumber, flipForces);
+                            }
+                            else if (forceSelectionRule == ForceSelectionRule.IndexExplicit && reader.ItemExists("ForceSetID", i))
+                            {
+                                forceSelection = new ForceSelection(forceSetType, topologicalConfiguration, reader.GetDouble("ForceSetID", i));
                             }
                             else
                             {
