@@ -318,7 +318,7 @@ namespace Tests
         {
             Model model = ModelWithHistory();
             var step4 = new Policy(new ForceSelection(ForceSetType.Monomial, TopologicalConfiguration.Inbetween, 0.5), new NodePlacement(0.5, 0.8),
-                new ForceIndeterminacies(1, 1), EntropyRate.Stagnate, new TransformationConstraint());
+                new ForceIndeterminacies(1, 1), EntropyRate.Stagnate, null);
             model.UpdateRebuildInfo(StepVectors(3, new Vector(0, 1, 0)));
             model.UpdatePoliciesHistory(new PolicyHistory(step4, model.BuildForceSet(model.ForceIdToObjects(), TopologicalConfiguration.Inbetween), new Point3d(5, 8, 0), EntropyRate.Stagnate));
             var chunk = new GH_Chunk();

@@ -505,14 +505,15 @@ namespace LibraLib
 
                             // Length limits are written only for BoundedBarLengths and lengths
                             // only for PredefinedBars. Read uses the stored type to decide which
-                            // of them to look for.
-                            writer.SetInt32("TransformationConstraint", i, (int)polhist.constraint.Type);
-                            if (polhist.constraint.Type == ConstraintType.BoundedBarLengths)
+                            // of them to look for; a step without a constraint writes none.
+                            if (polhist.constraint != null)
+                                writer.SetInt32("TransformationConstraint", i, (int)polhist.constraint.Type);
+                            if (polhist.constraint?.Type == ConstraintType.BoundedBarLengths)
                             {
                                 writer.SetDouble("MinLength", i, (double)polhist.constraint.minimumLength);
                                 writer.SetDouble("MaxLength", i, (double)polhist.constraint.maximumLength);
                             }
-                            if (polhist.constraint.Type == ConstraintType.PredefinedBars)
+                            if (polhist.constraint?.Type == ConstraintType.PredefinedBars)
                             {
                                 writer.SetDoubleArray("PredefinedLengths", i, polhist.constraint.predefinedLengths.ToArray());
                             }
