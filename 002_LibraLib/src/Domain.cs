@@ -904,45 +904,27 @@ namespace LibraLib
                 }
             }
 
-            // Planar Regions - points
-            foreach (Point3d pt in domain.PointsIn)
+            // Planar Regions - points and segments of either domain inside the other
+            foreach (var (one, other) in new[] { (domain, other_domain), (other_domain, domain) })
             {
-                if (other_domain.IsPtInside(pt, false) && !ptsIn.Contains(pt))
+                foreach (Point3d pt in one.PointsIn)
                 {
-                    ptsIn.Add(pt);
-                }
-            }
-
-            foreach (Point3d pt in other_domain.PointsIn)
-            {
-                if (domain.IsPtInside(pt, false) && !ptsIn.Contains(pt))
-                {
-                    ptsIn.Add(pt);
-                }
-            }
-
-            foreach (LineCurve seg in domain.SegmentsIn)
-            {
-                foreach (Curve freg in other_domain.FlatRegionsIn)
-                {
-                    CurveIntersections crvInt = Intersection.CurveCurve(seg, freg, Tolerance, Tolerance);
-                    if (crvInt.Count == 0 && Geometry.IsPtInsideRegion(seg.PointAtStart, freg, false))
+                    if (other.IsPtInside(pt, false) && !ptsIn.Contains(pt))
                     {
-                        segsIn.Add(seg);
-                        break;
+                        ptsIn.Add(pt);
                     }
                 }
-            }
 
-            foreach (LineCurve seg in other_domain.SegmentsIn)
-            {
-                foreach (Curve freg in domain.FlatRegionsIn)
+                foreach (LineCurve seg in one.SegmentsIn)
                 {
-                    CurveIntersections crvInt = Intersection.CurveCurve(seg, freg, Tolerance, Tolerance);
-                    if (crvInt.Count == 0 && Geometry.IsPtInsideRegion(seg.PointAtStart, freg, false))
+                    foreach (Curve freg in other.FlatRegionsIn)
                     {
-                        segsIn.Add(seg);
-                        break;
+                        CurveIntersections crvInt = Intersection.CurveCurve(seg, freg, Tolerance, Tolerance);
+                        if (crvInt.Count == 0 && Geometry.IsPtInsideRegion(seg.PointAtStart, freg, false))
+                        {
+                            segsIn.Add(seg);
+                            break;
+                        }
                     }
                 }
             }
