@@ -963,28 +963,6 @@ namespace LibraLib
                 }
             }
 
-
-            if (domain.IsPoint)
-            {
-                foreach (Point3d pt in domain.PointsIn)
-                {
-                    if (other_domain.IsPtInside(pt, false) && !new_pts_in.Contains(pt))
-                    {
-                        new_pts_in.Add(pt);
-                    }
-                }
-            }
-
-            if (other_domain.IsPoint)
-            {
-                foreach (Point3d pt in other_domain.PointsIn)
-                {
-                    if (domain.IsPtInside(pt, false) && !new_pts_in.Contains(pt))
-                    {
-                        new_pts_in.Add(pt);
-                    }
-                }
-            }
             return new Domain(new_pts_in.ToArray(), new_pts_out.ToArray(), segsIn.ToArray(), segsOut.ToArray(), 
                 flatsIn.ToArray(), flatsOut.ToArray(), true);
         }
