@@ -1142,7 +1142,7 @@ namespace GeometryLib
       Plane plane = region.PlaneFromRegion();
       // The world-aligned box corners are projected onto the region plane, so the rectangle bounds
       // that box rather than bounding the region tightly.
-      BoundingBox bb = ((GeometryBase)region).GetBoundingBox(false);
+      BoundingBox bb = region.GetBoundingBox(false);
       Point3d[] pts = bb.GetCorners();
       // The sentinels only hold while the plane coordinates stay within ±1e8.
       double vmin = 100000000;
