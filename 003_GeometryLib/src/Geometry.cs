@@ -1154,7 +1154,7 @@ namespace GeometryLib
       {
         double u;
         double v;
-        bool success = plane.ClosestParameter(pt,out u,out v);
+        plane.ClosestParameter(pt,out u,out v);
         if (vmin > v) vmin = v;
         if (vmax < v) vmax = v;
         if (umin > u) umin = u;
