@@ -1475,7 +1475,7 @@ namespace GeometryLib
     {
       // This is one degree in radians. IsParallelTo returns 1 for parallel and -1 for
       // antiparallel, and both count here.
-      int parallel = vecA.IsParallelTo(vecB,0.017453292519943295); // one degree in radians
+      int parallel = vecA.IsParallelTo(vecB,RhinoMath.DefaultAngleTolerance); // one degree in radians
       if (parallel == -1 || parallel == 1) return true;
       else return false;
     }
