@@ -1078,8 +1078,8 @@ namespace GeometryLib
     // helper
     private static Tuple<LineCurve[],LineCurve[],Point3d[]> _inOutSegsFromSortedColinearPts(Vector3d direction, Point3d[] pts, Curve region, Plane plane)
     {
-      List<LineCurve> outSegs = new List<LineCurve>();
       List<LineCurve> inSegs = new List<LineCurve>();
+      List<LineCurve> outSegs = new List<LineCurve>();
 
       for (int i = 0; i < pts.Length-1; i++)
       {
@@ -1092,21 +1092,21 @@ namespace GeometryLib
         {
           Point3d mp = MidPt(ptA,ptB);
           // The midpoint decides the classification: a midpoint inside the region is stored in
-          // outSegs, and one outside goes to inSegs, which is the reverse of the names.
+          // inSegs, and one outside goes to outSegs.
           if (mp.IsPtInsideRegion(region,plane))
           {
-            outSegs.Add(new LineCurve(ptA,ptB));
+            inSegs.Add(new LineCurve(ptA,ptB));
           }
           else
           {
-            inSegs.Add(new LineCurve(ptA,ptB));
+            outSegs.Add(new LineCurve(ptA,ptB));
           }
         }
       }
 
       // When no gap is inside, the segments are discarded and only the points lying in the region
       // are returned.
-      if (outSegs.Count == 0 && inSegs.Count != 0) // if all boundary plane points lie at the inside of all of region segments
+      if (inSegs.Count == 0 && outSegs.Count != 0) // if all boundary plane points lie at the inside of all of region segments
       {
         List<Point3d> res = new List<Point3d>();
         foreach (Point3d p in pts)
@@ -1116,7 +1116,7 @@ namespace GeometryLib
         return new Tuple<LineCurve[], LineCurve[], Point3d[]>(new LineCurve[0],new LineCurve[0],res.ToArray());
       }
 
-      else return new Tuple<LineCurve[],LineCurve[],Point3d[]>(outSegs.ToArray(),inSegs.ToArray(),new Point3d[0]);
+      else return new Tuple<LineCurve[],LineCurve[],Point3d[]>(inSegs.ToArray(),outSegs.ToArray(),new Point3d[0]);
     }
 
     #endregion
