@@ -1265,7 +1265,7 @@ namespace GeometryLib
       bool bool_convex = true;
 
       Vector3d last_vector = Vector3d.Zero;
-      double start_vec_prod = 0;
+      double last_curvature = 0;
 
       for (int i = 0; i < div_params.Length; i++)
       {
@@ -1274,7 +1274,7 @@ namespace GeometryLib
         var curvature = region.CurvatureAt(param);
         // CurvatureAt returns a vector, and Length is never negative. So the sign test below only
         // fails when a value is exactly zero.
-        double cur_vec_prod = curvature.Length;
+        double cur_curvature = curvature.Length;
 
         if (i > 0)
         {
@@ -1287,7 +1287,7 @@ namespace GeometryLib
             break;
           }
 
-          if ((start_vec_prod > 0 && cur_vec_prod < 0) || (start_vec_prod < 0 && cur_vec_prod > 0)) // 2nd order test
+          if ((last_curvature > 0 && cur_curvature < 0) || (last_curvature < 0 && cur_curvature > 0)) // 2nd order test
           {
             bool_convex = false;
             break;
@@ -1295,7 +1295,7 @@ namespace GeometryLib
         }
 
         last_vector = cur_vector;
-        start_vec_prod = cur_vec_prod;
+        last_curvature = cur_curvature;
       }
 
       return bool_convex;
