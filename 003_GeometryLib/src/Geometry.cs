@@ -1310,16 +1310,16 @@ namespace GeometryLib
 
       foreach (var item in query)
       {
-        Curve iterat = curves[item.index];
-        Vector3d crv_vec = new Vector3d(iterat.PointAtEnd) - new Vector3d(iterat.PointAtStart);
+        Curve segment = curves[item.index];
+        Vector3d crv_vec = new Vector3d(segment.PointAtEnd) - new Vector3d(segment.PointAtStart);
         // Tangents at 3 sample points are compared with the chord. Any tangent off by more than
         // one degree marks the segment as curved.
-        var param_div = iterat.DivideByCount(3,false);
+        var param_div = segment.DivideByCount(3,false);
 
         foreach (var param_div_item in param_div)
         {
-          var iterat_param_vec = iterat.TangentAt(param_div_item);
-          if (!IsParallel(crv_vec,iterat_param_vec))
+          var tangent = segment.TangentAt(param_div_item);
+          if (!IsParallel(crv_vec,tangent))
           {
             res.Add(item.index); // the index of a segment
             break;
