@@ -1718,14 +1718,14 @@ namespace GeometryLib
         // to be visited. Appended pieces are not revisited in this pass.
         for (int i = ps1_new.Count-1; i >= 0; i--) // decreasing loop, as during iteration objects are removed
         {
-          RegionContainment BInsideA_InOut = Curve.PlanarClosedCurveRelationship(ps1_new[i],ps2[count],pl,Tolerance);
-          if (BInsideA_InOut == RegionContainment.MutualIntersection)
+          RegionContainment containment = Curve.PlanarClosedCurveRelationship(ps1_new[i],ps2[count],pl,Tolerance);
+          if (containment == RegionContainment.MutualIntersection)
           {
             Curve[] tempArr = Curve.CreateBooleanIntersection(ps1_new[i],ps2[count],Tolerance);
             ps1_new.RemoveAt(i);
             ps1_new.AddRange(tempArr);
           }
-          else if (BInsideA_InOut == RegionContainment.BInsideA)
+          else if (containment == RegionContainment.BInsideA)
           {
             inOut_copy.Add(ps2[count]);
           }
@@ -1766,8 +1766,8 @@ namespace GeometryLib
           curve2.Domain = new Interval(0,1);
           if (curve1.AreCoplanar(curve2))
           {
-            RegionContainment BInsideA_InOut = Curve.PlanarClosedCurveRelationship(curve1,curve2,plane,Tolerance);
-            if (BInsideA_InOut == RegionContainment.MutualIntersection) // if the two polygons intersect each other
+            RegionContainment containment = Curve.PlanarClosedCurveRelationship(curve1,curve2,plane,Tolerance);
+            if (containment == RegionContainment.MutualIntersection) // if the two polygons intersect each other
             {
               Curve[] diff = Curve.CreateBooleanDifference(curve1,curve2,Tolerance);
               if (diff.Length != 0) // if at least one region exists after boolean difference
