@@ -1870,9 +1870,9 @@ namespace GeometryLib
           double angle2 = Vector3d.VectorAngle(Vector3d.XAxis,new Vector3d(inputPoints[j] - inputPoints[0]));
           if (angle1 > angle2)
           {
-            Point3d test = inputPoints[i];
+            Point3d temp = inputPoints[i];
             inputPoints[i] = inputPoints[j];
-            inputPoints[j] = test;
+            inputPoints[j] = temp;
           }
           else if (Math.Abs(angle1 - angle2) < Tolerance)
           {
@@ -1880,9 +1880,9 @@ namespace GeometryLib
             double dist2 = ((inputPoints[j]) - (inputPoints[0])).Length;
             if (dist2 < dist1)
             {
-              Point3d test = inputPoints[i];
+              Point3d temp = inputPoints[i];
               inputPoints[i] = inputPoints[j];
-              inputPoints[j] = test;
+              inputPoints[j] = temp;
             }
           }
         }
