@@ -119,8 +119,7 @@ namespace GeometryLib
       Point3d pt = plane.Origin;
       Vector3d unit = plane.Normal;
       // d = −n·origin. Plane.Normal is a unit vector, so (a,b,c) is unit length.
-      double[] equation = {unit.X,unit.Y,unit.Z, -unit.X*pt.X - unit.Y*pt.Y - unit.Z*pt.Z};
-      return equation;
+      return new double[] {unit.X,unit.Y,unit.Z, -unit.X*pt.X - unit.Y*pt.Y - unit.Z*pt.Z};
     }
 
 
@@ -689,10 +688,9 @@ namespace GeometryLib
 
         if (internal_points.Count == 0)
         {
-          Point3d[] p = new Point3d[1];
           // On failure a one-element array holding the default point (0,0,0) is returned, not an
           // empty array.
-          return new Tuple<bool, Point3d[]>(false,p);
+          return new Tuple<bool, Point3d[]>(false,new Point3d[1]);
         }
         else return new Tuple<bool,Point3d[]>(true,internal_points.ToArray());
       }
@@ -1244,9 +1242,7 @@ namespace GeometryLib
     public static bool IsConvex(this Curve region)
     {
       // The vertex turn test needs an ordered vertex list. ToPoints is called with false.
-      Point3d[] _pts = RhinoConverter.ToPoints(region,false);
-      bool res_convex = _pts._isConvex();
-      return res_convex;
+      return RhinoConverter.ToPoints(region,false)._isConvex();
     }
 
 
@@ -1350,9 +1346,7 @@ namespace GeometryLib
 
       // JoinCurves may give several curves if the tessellated pieces no longer meet within
       // Tolerance.
-      Curve[] tess_curve = Curve.JoinCurves(ret_segments,Tolerance);
-
-      return tess_curve;
+      return Curve.JoinCurves(ret_segments,Tolerance);
     }
 
 
@@ -1508,8 +1502,7 @@ namespace GeometryLib
 
       // This is Rodrigues' formula: v·cosθ + (k×v)·sinθ + k(k·v)(1−cosθ). Example: v=X, k=Z, θ=π/2
       // gives Y.
-      Vector3d rot_vec = vec * Math.Cos(angle_radians) + res * Math.Sin(angle_radians) + rot_axis * rot * (1 - Math.Cos(angle_radians));
-      return rot_vec;
+      return vec * Math.Cos(angle_radians) + res * Math.Sin(angle_radians) + rot_axis * rot * (1 - Math.Cos(angle_radians));
     }
 
 
@@ -1537,9 +1530,7 @@ namespace GeometryLib
       // This projects u onto v. v must be non-zero, otherwise the division by its squared length
       // is 0/0.
       double scalr = VecDotProd(u,v)/AlgebraRoutines.Pow(v.Length,2);
-      Vector3d vecr = scalr * v;
-
-      return vecr;
+      return scalr * v;
     }
 
 
@@ -1597,9 +1588,7 @@ namespace GeometryLib
                        2 * (omega_y * omega_z - costheta * omega_x),
                        costheta * costheta + omega_z * omega_z - omega_x * omega_x - omega_y * omega_y};
 
-      double[][] rotMat = {row1,row2,row3};
-
-      return rotMat;
+      return new double[][] {row1,row2,row3};
     }
 
 
@@ -1798,9 +1787,7 @@ namespace GeometryLib
         tes_pts[item.index] = seg.PointAt(item.value);
       }
 
-      Polyline tes_poly = new Polyline(tes_pts);
-      Curve tes_curve = tes_poly.ToNurbsCurve();
-      return tes_curve;
+      return new Polyline(tes_pts).ToNurbsCurve();
     }
 
 
@@ -1924,8 +1911,7 @@ namespace GeometryLib
       double[] u = new double[3] { 1, pt1.X, pt1.Y };
       double[] v = new double[3] { 1, pt2.X, pt2.Y };
       double[] w = new double[3] { 1, pt3.X, pt3.Y };
-      double result = u[0] * v[1] * w[2] + u[1] * v[2] * w[0] + u[2] * v[0] * w[1] - u[0] * v[2] * w[1] - u[1] * v[0] * w[2] - u[2] * v[1] * w[0];
-      return result;
+      return u[0] * v[1] * w[2] + u[1] * v[2] * w[0] + u[2] * v[0] * w[1] - u[0] * v[2] * w[1] - u[1] * v[0] * w[2] - u[2] * v[1] * w[0];
     }
 
 
