@@ -157,9 +157,7 @@ namespace GeometryLib
             
             // Population deviation, dividing by n: {2, 4} has mean 3 and std 1. An empty array
             // throws.
-            double std = Math.Sqrt(vector.Average(v => Math.Pow(v - meanValue, 2)));
-
-            return std;
+            return Math.Sqrt(vector.Average(v => Math.Pow(v - meanValue, 2)));
         }
     }
 }
