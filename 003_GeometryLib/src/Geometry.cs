@@ -1330,9 +1330,9 @@ namespace GeometryLib
     public static Curve[] TesselatePartOfCurve(Curve[] segments, List<int> ids, int div_count)
     {
       Curve[] ret_segments = new Curve[segments.Length];
-      var matrixByIDs = segments.Select((value,index) => new { value,index });
+      var indexed_segments = segments.Select((value,index) => new { value,index });
 
-      foreach (var item in matrixByIDs)
+      foreach (var item in indexed_segments)
       {
         if (ids.Contains(item.index))
         {
