@@ -119,8 +119,7 @@ namespace GeometryLib
       Point3d pt = plane.Origin;
       Vector3d unit = plane.Normal;
       // d = −n·origin. Plane.Normal is a unit vector, so (a,b,c) is unit length.
-      double[] equation = {unit.X,unit.Y,unit.Z, -unit.X*pt.X - unit.Y*pt.Y - unit.Z*pt.Z};
-      return equation;
+      return new double[] {unit.X,unit.Y,unit.Z, -unit.X*pt.X - unit.Y*pt.Y - unit.Z*pt.Z};
     }
 
 
@@ -689,10 +688,9 @@ namespace GeometryLib
 
         if (internal_points.Count == 0)
         {
-          Point3d[] p = new Point3d[1];
           // On failure a one-element array holding the default point (0,0,0) is returned, not an
           // empty array.
-          return new Tuple<bool, Point3d[]>(false,p);
+          return new Tuple<bool, Point3d[]>(false,new Point3d[1]);
         }
         else return new Tuple<bool,Point3d[]>(true,internal_points.ToArray());
       }
@@ -1078,8 +1076,8 @@ namespace GeometryLib
     // helper
     private static Tuple<LineCurve[],LineCurve[],Point3d[]> _inOutSegsFromSortedColinearPts(Vector3d direction, Point3d[] pts, Curve region, Plane plane)
     {
-      List<LineCurve> outSegs = new List<LineCurve>();
       List<LineCurve> inSegs = new List<LineCurve>();
+      List<LineCurve> outSegs = new List<LineCurve>();
 
       for (int i = 0; i < pts.Length-1; i++)
       {
@@ -1092,21 +1090,21 @@ namespace GeometryLib
         {
           Point3d mp = MidPt(ptA,ptB);
           // The midpoint decides the classification: a midpoint inside the region is stored in
-          // outSegs, and one outside goes to inSegs, which is the reverse of the names.
+          // inSegs, and one outside goes to outSegs.
           if (mp.IsPtInsideRegion(region,plane))
           {
-            outSegs.Add(new LineCurve(ptA,ptB));
+            inSegs.Add(new LineCurve(ptA,ptB));
           }
           else
           {
-            inSegs.Add(new LineCurve(ptA,ptB));
+            outSegs.Add(new LineCurve(ptA,ptB));
           }
         }
       }
 
       // When no gap is inside, the segments are discarded and only the points lying in the region
       // are returned.
-      if (outSegs.Count == 0 && inSegs.Count != 0) // if all boundary plane points lie at the inside of all of region segments
+      if (inSegs.Count == 0 && outSegs.Count != 0) // if all boundary plane points lie at the inside of all of region segments
       {
         List<Point3d> res = new List<Point3d>();
         foreach (Point3d p in pts)
@@ -1116,7 +1114,7 @@ namespace GeometryLib
         return new Tuple<LineCurve[], LineCurve[], Point3d[]>(new LineCurve[0],new LineCurve[0],res.ToArray());
       }
 
-      else return new Tuple<LineCurve[],LineCurve[],Point3d[]>(outSegs.ToArray(),inSegs.ToArray(),new Point3d[0]);
+      else return new Tuple<LineCurve[],LineCurve[],Point3d[]>(inSegs.ToArray(),outSegs.ToArray(),new Point3d[0]);
     }
 
     #endregion
@@ -1142,7 +1140,7 @@ namespace GeometryLib
       Plane plane = region.PlaneFromRegion();
       // The world-aligned box corners are projected onto the region plane, so the rectangle bounds
       // that box rather than bounding the region tightly.
-      BoundingBox bb = ((GeometryBase)region).GetBoundingBox(false);
+      BoundingBox bb = region.GetBoundingBox(false);
       Point3d[] pts = bb.GetCorners();
       // The sentinels only hold while the plane coordinates stay within ±1e8.
       double vmin = 100000000;
@@ -1154,7 +1152,7 @@ namespace GeometryLib
       {
         double u;
         double v;
-        bool success = plane.ClosestParameter(pt,out u,out v);
+        plane.ClosestParameter(pt,out u,out v);
         if (vmin > v) vmin = v;
         if (vmax < v) vmax = v;
         if (umin > u) umin = u;
@@ -1244,9 +1242,7 @@ namespace GeometryLib
     public static bool IsConvex(this Curve region)
     {
       // The vertex turn test needs an ordered vertex list. ToPoints is called with false.
-      Point3d[] _pts = RhinoConverter.ToPoints(region,false);
-      bool res_convex = _pts._isConvex();
-      return res_convex;
+      return RhinoConverter.ToPoints(region,false)._isConvex();
     }
 
 
@@ -1265,7 +1261,7 @@ namespace GeometryLib
       bool bool_convex = true;
 
       Vector3d last_vector = Vector3d.Zero;
-      double start_vec_prod = 0;
+      double last_curvature = 0;
 
       for (int i = 0; i < div_params.Length; i++)
       {
@@ -1274,7 +1270,7 @@ namespace GeometryLib
         var curvature = region.CurvatureAt(param);
         // CurvatureAt returns a vector, and Length is never negative. So the sign test below only
         // fails when a value is exactly zero.
-        double cur_vec_prod = curvature.Length;
+        double cur_curvature = curvature.Length;
 
         if (i > 0)
         {
@@ -1287,7 +1283,7 @@ namespace GeometryLib
             break;
           }
 
-          if ((start_vec_prod > 0 && cur_vec_prod < 0) || (start_vec_prod < 0 && cur_vec_prod > 0)) // 2nd order test
+          if ((last_curvature > 0 && cur_curvature < 0) || (last_curvature < 0 && cur_curvature > 0)) // 2nd order test
           {
             bool_convex = false;
             break;
@@ -1295,7 +1291,7 @@ namespace GeometryLib
         }
 
         last_vector = cur_vector;
-        start_vec_prod = cur_vec_prod;
+        last_curvature = cur_curvature;
       }
 
       return bool_convex;
@@ -1310,16 +1306,16 @@ namespace GeometryLib
 
       foreach (var item in query)
       {
-        Curve iterat = curves[item.index];
-        Vector3d crv_vec = new Vector3d(iterat.PointAtEnd) - new Vector3d(iterat.PointAtStart);
+        Curve segment = curves[item.index];
+        Vector3d crv_vec = new Vector3d(segment.PointAtEnd) - new Vector3d(segment.PointAtStart);
         // Tangents at 3 sample points are compared with the chord. Any tangent off by more than
         // one degree marks the segment as curved.
-        var param_div = iterat.DivideByCount(3,false);
+        var param_div = segment.DivideByCount(3,false);
 
         foreach (var param_div_item in param_div)
         {
-          var iterat_param_vec = iterat.TangentAt(param_div_item);
-          if (!IsParallel(crv_vec,iterat_param_vec))
+          var tangent = segment.TangentAt(param_div_item);
+          if (!IsParallel(crv_vec,tangent))
           {
             res.Add(item.index); // the index of a segment
             break;
@@ -1334,9 +1330,9 @@ namespace GeometryLib
     public static Curve[] TesselatePartOfCurve(Curve[] segments, List<int> ids, int div_count)
     {
       Curve[] ret_segments = new Curve[segments.Length];
-      var matrixByIDs = segments.Select((value,index) => new { value,index });
+      var indexed_segments = segments.Select((value,index) => new { value,index });
 
-      foreach (var item in matrixByIDs)
+      foreach (var item in indexed_segments)
       {
         if (ids.Contains(item.index))
         {
@@ -1350,9 +1346,7 @@ namespace GeometryLib
 
       // JoinCurves may give several curves if the tessellated pieces no longer meet within
       // Tolerance.
-      Curve[] tess_curve = Curve.JoinCurves(ret_segments,Tolerance);
-
-      return tess_curve;
+      return Curve.JoinCurves(ret_segments,Tolerance);
     }
 
 
@@ -1475,7 +1469,7 @@ namespace GeometryLib
     {
       // This is one degree in radians. IsParallelTo returns 1 for parallel and -1 for
       // antiparallel, and both count here.
-      int parallel = vecA.IsParallelTo(vecB,0.017453292519943295); // one degree in radians
+      int parallel = vecA.IsParallelTo(vecB,RhinoMath.DefaultAngleTolerance); // one degree in radians
       if (parallel == -1 || parallel == 1) return true;
       else return false;
     }
@@ -1508,8 +1502,7 @@ namespace GeometryLib
 
       // This is Rodrigues' formula: v·cosθ + (k×v)·sinθ + k(k·v)(1−cosθ). Example: v=X, k=Z, θ=π/2
       // gives Y.
-      Vector3d rot_vec = vec * Math.Cos(angle_radians) + res * Math.Sin(angle_radians) + rot_axis * rot * (1 - Math.Cos(angle_radians));
-      return rot_vec;
+      return vec * Math.Cos(angle_radians) + res * Math.Sin(angle_radians) + rot_axis * rot * (1 - Math.Cos(angle_radians));
     }
 
 
@@ -1537,9 +1530,7 @@ namespace GeometryLib
       // This projects u onto v. v must be non-zero, otherwise the division by its squared length
       // is 0/0.
       double scalr = VecDotProd(u,v)/AlgebraRoutines.Pow(v.Length,2);
-      Vector3d vecr = scalr * v;
-
-      return vecr;
+      return scalr * v;
     }
 
 
@@ -1597,9 +1588,7 @@ namespace GeometryLib
                        2 * (omega_y * omega_z - costheta * omega_x),
                        costheta * costheta + omega_z * omega_z - omega_x * omega_x - omega_y * omega_y};
 
-      double[][] rotMat = {row1,row2,row3};
-
-      return rotMat;
+      return new double[][] {row1,row2,row3};
     }
 
 
@@ -1718,14 +1707,14 @@ namespace GeometryLib
         // to be visited. Appended pieces are not revisited in this pass.
         for (int i = ps1_new.Count-1; i >= 0; i--) // decreasing loop, as during iteration objects are removed
         {
-          RegionContainment BInsideA_InOut = Curve.PlanarClosedCurveRelationship(ps1_new[i],ps2[count],pl,Tolerance);
-          if (BInsideA_InOut == RegionContainment.MutualIntersection)
+          RegionContainment containment = Curve.PlanarClosedCurveRelationship(ps1_new[i],ps2[count],pl,Tolerance);
+          if (containment == RegionContainment.MutualIntersection)
           {
             Curve[] tempArr = Curve.CreateBooleanIntersection(ps1_new[i],ps2[count],Tolerance);
             ps1_new.RemoveAt(i);
             ps1_new.AddRange(tempArr);
           }
-          else if (BInsideA_InOut == RegionContainment.BInsideA)
+          else if (containment == RegionContainment.BInsideA)
           {
             inOut_copy.Add(ps2[count]);
           }
@@ -1766,8 +1755,8 @@ namespace GeometryLib
           curve2.Domain = new Interval(0,1);
           if (curve1.AreCoplanar(curve2))
           {
-            RegionContainment BInsideA_InOut = Curve.PlanarClosedCurveRelationship(curve1,curve2,plane,Tolerance);
-            if (BInsideA_InOut == RegionContainment.MutualIntersection) // if the two polygons intersect each other
+            RegionContainment containment = Curve.PlanarClosedCurveRelationship(curve1,curve2,plane,Tolerance);
+            if (containment == RegionContainment.MutualIntersection) // if the two polygons intersect each other
             {
               Curve[] diff = Curve.CreateBooleanDifference(curve1,curve2,Tolerance);
               if (diff.Length != 0) // if at least one region exists after boolean difference
@@ -1798,9 +1787,7 @@ namespace GeometryLib
         tes_pts[item.index] = seg.PointAt(item.value);
       }
 
-      Polyline tes_poly = new Polyline(tes_pts);
-      Curve tes_curve = tes_poly.ToNurbsCurve();
-      return tes_curve;
+      return new Polyline(tes_pts).ToNurbsCurve();
     }
 
 
@@ -1870,9 +1857,9 @@ namespace GeometryLib
           double angle2 = Vector3d.VectorAngle(Vector3d.XAxis,new Vector3d(inputPoints[j] - inputPoints[0]));
           if (angle1 > angle2)
           {
-            Point3d test = inputPoints[i];
+            Point3d temp = inputPoints[i];
             inputPoints[i] = inputPoints[j];
-            inputPoints[j] = test;
+            inputPoints[j] = temp;
           }
           else if (Math.Abs(angle1 - angle2) < Tolerance)
           {
@@ -1880,9 +1867,9 @@ namespace GeometryLib
             double dist2 = ((inputPoints[j]) - (inputPoints[0])).Length;
             if (dist2 < dist1)
             {
-              Point3d test = inputPoints[i];
+              Point3d temp = inputPoints[i];
               inputPoints[i] = inputPoints[j];
-              inputPoints[j] = test;
+              inputPoints[j] = temp;
             }
           }
         }
@@ -1924,8 +1911,7 @@ namespace GeometryLib
       double[] u = new double[3] { 1, pt1.X, pt1.Y };
       double[] v = new double[3] { 1, pt2.X, pt2.Y };
       double[] w = new double[3] { 1, pt3.X, pt3.Y };
-      double result = u[0] * v[1] * w[2] + u[1] * v[2] * w[0] + u[2] * v[0] * w[1] - u[0] * v[2] * w[1] - u[1] * v[0] * w[2] - u[2] * v[1] * w[0];
-      return result;
+      return u[0] * v[1] * w[2] + u[1] * v[2] * w[0] + u[2] * v[0] * w[1] - u[0] * v[2] * w[1] - u[1] * v[0] * w[2] - u[2] * v[1] * w[0];
     }
 
 
