@@ -111,8 +111,7 @@ namespace LibraLib
                 line_curves[item.index] = new LineCurve(item.value.StartNode.Coord, item.value.EndNode.Coord);
                 magnitudes[item.index] = item.value.ForceMagnitude;
             }
-            Tuple<LineCurve[], double[]> t = new Tuple<LineCurve[], double[]>(line_curves, magnitudes);
-            return t;
+            return new Tuple<LineCurve[], double[]>(line_curves, magnitudes);
         }
 
         /// <summary>
@@ -134,8 +133,7 @@ namespace LibraLib
                 dij_nn[item.index] = nn;
                 count[item.index] = nn.Length;
             }
-            Tuple<int[][], int[]> t = new Tuple<int[][], int[]>(dij_nn, count);
-            return t;
+            return new Tuple<int[][], int[]>(dij_nn, count);
         }
         /// <summary>
         /// Finds the edges (bars) connected to each node.
@@ -194,8 +192,7 @@ namespace LibraLib
                 dij_ee[item.index] = ee_connected.ToArray();
                 nodeIDs[item.index] = new int[] { _getNodeRealID(item.value.StartNode), _getNodeRealID(item.value.EndNode) };
             }
-            Tuple<int[][], int[][]> t = new Tuple<int[][], int[][]>(dij_ee, nodeIDs);
-            return t;
+            return new Tuple<int[][], int[][]>(dij_ee, nodeIDs);
         }
         /// <summary>
         /// Builds the adjacency matrix of the nodes.
@@ -503,8 +500,7 @@ namespace LibraLib
             }
             // Rows that were all zero in the original A are removed last, by the indices found
             // before any column was deleted.
-            Tuple<double[][], double[]> result = new Tuple<double[][], double[]>(TransformationHelper._removeZeroRowsMatrix(A, zeroRows),TransformationHelper._removeZeroRowsVector(b, zeroRows));
-            return result;
+            return new Tuple<double[][], double[]>(TransformationHelper._removeZeroRowsMatrix(A, zeroRows),TransformationHelper._removeZeroRowsVector(b, zeroRows));
         }
         /// <summary>
         /// Returns the indices of rows whose entries are all exactly zero, in descending order, so
