@@ -135,8 +135,7 @@ namespace LibraLib
 
             // Calling this can change this instance: a failed first point may switch the rule to
             // Random and advance seedNumber, so later calls on the same object behave differently.
-            Point3d finalPt = this._getPoint(model, dom, forceSet, eR);
-            return finalPt;
+            return this._getPoint(model, dom, forceSet, eR);
         }
 
         internal bool IsNull()
@@ -252,8 +251,7 @@ namespace LibraLib
 
                 default:
                     // This need to be statistically nonprobable =)
-                    var pt = default(Point3d);
-                    return pt;
+                    return default(Point3d);
             }
         }
 
