@@ -1243,7 +1243,7 @@ namespace LibraLib
             var policies = new List<Policy>();
             var maximum = 0;
             // Which one has control
-            var control_item = new int();
+            var control_item = 0;
             // AUTOMATIC COMBINATIONS
             if (entropies > maximum)
             {
