@@ -317,15 +317,15 @@ namespace LibraLib
             // Writes its result into the shared forceSet rather than returning it.
             this._ptOverlapsExistingNodes(model, forceSet, pt);
 
-            bool ok1 = this._ptIsValid(model, forceSet, pt);
+            bool isValid = this._ptIsValid(model, forceSet, pt);
 
-            if (ok1 == false)
+            if (isValid == false)
             {
                 return false;
             }
 
-            bool ok2 = this._ptSatisfiesTransformability(domain, pt);
-            if (ok2 == false)
+            bool isTransformable = this._ptSatisfiesTransformability(domain, pt);
+            if (isTransformable == false)
             {
                 return false;
             }
