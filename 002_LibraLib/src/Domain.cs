@@ -125,7 +125,7 @@ namespace LibraLib
                 }
             }
                 
-            pts.AddRange(GeometryLib.RhinoConverter.ToPoints((Curve[])SegmentsIn, false));
+            pts.AddRange(GeometryLib.RhinoConverter.ToPoints(SegmentsIn, false));
             pts.AddRange(PointsIn);
             if(Geometry.AreCoplanar(pts.ToArray()))
             {
