@@ -460,8 +460,7 @@ namespace LibraLib
 
         private double _bboxDiagonal()
         {
-            BoundingBox bbox = BBox;
-            return bbox.Min.DistanceTo(BBox.Max);
+            return BBox.Min.DistanceTo(BBox.Max);
         }
 
         private Tuple<Curve, Curve[], Plane> _masterVoidsIdentification()
@@ -720,9 +719,7 @@ namespace LibraLib
                 }
 
                 double remappedTParam = (tParam - a) / (b - a);
-                Point3d pt = selectedCrv.PointAtNormalizedLength(remappedTParam);
-
-                return pt;
+                return selectedCrv.PointAtNormalizedLength(remappedTParam);
             }
             else if (IsPunctual)
             {
@@ -756,8 +753,7 @@ namespace LibraLib
 
         internal Point3d RandomPtInDomain(int seed)
         {
-            Random rnd = new Random(seed);
-            return _randomPtAdvanced(rnd);
+            return _randomPtAdvanced(new Random(seed));
         }
 
 
