@@ -556,18 +556,18 @@ namespace LibraLib
         {
             if (FlatRegionsIn.Length != 0)
             {
-                Curve closestOutFlat = new LineCurve();
+                Curve closestInFlat = new LineCurve();
 
                 foreach (Curve inFlat in FlatRegionsIn)
                 {
                     if (Geometry.IsPtInsideRegion(pt, inFlat, false))
                     {
-                        closestOutFlat = inFlat;
+                        closestInFlat = inFlat;
                         break;
                     }
                 }
-                if (closestOutFlat.IsValid)
-                    return Geometry.ClosestPtToRegion(pt, closestOutFlat, false);
+                if (closestInFlat.IsValid)
+                    return Geometry.ClosestPtToRegion(pt, closestInFlat, false);
                 return pt;
             }
             else
@@ -674,16 +674,16 @@ namespace LibraLib
 
                 // more than one curve and more specifically to linear case
                 // Determine the total cumulated length:
-                List<double> totalLength = new List<double>() { 0 };
+                List<double> cumulativeLengths = new List<double>() { 0 };
                 double tot_l = 0;
 
                 foreach (LineCurve line in SegmentsIn)
                 {
                     tot_l += line.GetLength();
-                    totalLength.Add(tot_l);
+                    cumulativeLengths.Add(tot_l);
                 }
 
-                var remappedValues = totalLength.Select(r => r / tot_l).ToArray();
+                var remappedValues = cumulativeLengths.Select(r => r / tot_l).ToArray();
 
                 double a;
                 double b;
@@ -723,14 +723,14 @@ namespace LibraLib
             }
             else if (IsPunctual)
             {
-                int pred = Convert.ToInt32(TransformationHelper.RemapValue(
+                int ptIndex = Convert.ToInt32(TransformationHelper.RemapValue(
                     tParam,
                     0,
                     1,
                     0,
                     Convert.ToDouble(PointsIn.Length - 1)));
 
-                return PointsIn[pred];
+                return PointsIn[ptIndex];
             }
             else
             {
@@ -1193,15 +1193,15 @@ namespace LibraLib
                 {
                     foreach (Curve reg in domain.FlatRegionsIn)
                     {
-                        Tuple<bool, Curve[]> circleRegIntPts =
+                        Tuple<bool, Curve[]> circleRegIntArcs =
                             Geometry.IntersectionArcsRegionRegion(
                                 reg,
                                 nurbCircle,
                                 Geometry.PlaneFromRegion(reg));
 
-                        if (circleRegIntPts.Item1)
+                        if (circleRegIntArcs.Item1)
                         {
-                            arcs_regs_in.AddRange(circleRegIntPts.Item2);
+                            arcs_regs_in.AddRange(circleRegIntArcs.Item2);
                         }
                     }
                 }
@@ -1212,15 +1212,15 @@ namespace LibraLib
                 {
                     foreach (Curve reg in domain.FlatRegionsOut)
                     {
-                        Tuple<bool, Curve[]> circleRegIntPts =
+                        Tuple<bool, Curve[]> circleRegIntArcs =
                             Geometry.IntersectionArcsRegionRegion(
                                 reg,
                                 nurbCircle,
                                 Geometry.PlaneFromRegion(reg));
 
-                        if (circleRegIntPts.Item1)
+                        if (circleRegIntArcs.Item1)
                         {
-                            arcs_regs_out.AddRange(circleRegIntPts.Item2);
+                            arcs_regs_out.AddRange(circleRegIntArcs.Item2);
                         }
                     }
                 }
