@@ -486,24 +486,22 @@ namespace LibraLib
         }
         private static LibraLib.Domain _constrainedBarLengths_ConvergenceDomain2F_InbetweenCentral(this ForceSet forceSet, TransformationConstraint constraint)
         {
-            // The stored names are swapped: the "Min" flags test the maximum bound and the "Max"
-            // flags test the minimum bound.
             Point3d convergePt = forceSet.EntropyRateDomain[0].PointsIn[0];
             // A bar longer than maximumLength rules the point out at once.
-            bool pt1MinValid = forceSet.Point1.Coord.DistanceTo(convergePt) <= constraint.maximumLength;
-            if (!pt1MinValid)
+            bool pt1AtMostMax = forceSet.Point1.Coord.DistanceTo(convergePt) <= constraint.maximumLength;
+            if (!pt1AtMostMax)
                 return new LibraLib.Domain();
-            bool pt1MaxValid = forceSet.Point1.Coord.DistanceTo(convergePt) >= constraint.minimumLength;
+            bool pt1AtLeastMin = forceSet.Point1.Coord.DistanceTo(convergePt) >= constraint.minimumLength;
             // A bar shorter than minimumLength is still accepted when its length is within
             // Geometry.Tolerance. That case is a zero-length bar where the point already coincides
             // with the force point, so no new bar is needed.
-            if (!pt1MaxValid && !(forceSet.Point1.Coord.DistanceTo(convergePt) <= Geometry.Tolerance))
+            if (!pt1AtLeastMin && !(forceSet.Point1.Coord.DistanceTo(convergePt) <= Geometry.Tolerance))
                 return new LibraLib.Domain();
-            bool pt2MinValid = forceSet.Point2.Coord.DistanceTo(convergePt) <= constraint.maximumLength;
-            if (!pt2MinValid)
+            bool pt2AtMostMax = forceSet.Point2.Coord.DistanceTo(convergePt) <= constraint.maximumLength;
+            if (!pt2AtMostMax)
                 return new LibraLib.Domain();
-            bool pt2MaxValid = forceSet.Point2.Coord.DistanceTo(convergePt) >= constraint.minimumLength;
-            if (!pt2MaxValid && !(forceSet.Point2.Coord.DistanceTo(convergePt) <= Geometry.Tolerance))
+            bool pt2AtLeastMin = forceSet.Point2.Coord.DistanceTo(convergePt) >= constraint.minimumLength;
+            if (!pt2AtLeastMin && !(forceSet.Point2.Coord.DistanceTo(convergePt) <= Geometry.Tolerance))
                 return new LibraLib.Domain();
 
             return new LibraLib.Domain(new Point3d[] { convergePt }, new Point3d[] { }, new LineCurve[] { }, new LineCurve[] { }, new Curve[] { }, new Curve[] { }, true);
