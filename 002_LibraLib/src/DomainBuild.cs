@@ -874,11 +874,11 @@ namespace LibraLib
         {
             Point3d pt1 = forceSet.Point1.Coord;
             Point3d pt2 = forceSet.Point2.Coord;
-            Vector3d f1 = forceSet.Force2.Direction * forceSet.Force2.Magnitude;
+            Vector3d f2 = forceSet.Force2.Direction * forceSet.Force2.Magnitude;
             ptContainingSeg = new LineCurve();
 
             // Example: unit(pt2-pt1)=(1,0,0), N1=2 and Force2 vector=(0,3,0) give newDir=(-2,3,0).
-            Vector3d newDir = -Geometry.VecFromSubtraction(pt2, pt1, true) * forceSet.N1 + f1;
+            Vector3d newDir = -Geometry.VecFromSubtraction(pt2, pt1, true) * forceSet.N1 + f2;
             Domain intDomain = Domain.IntersectionLineDomain(domain, new Line(pt2, newDir));
             List<Curve> contSegs = new List<Curve>();
             foreach (LineCurve line in intDomain.SegmentsIn)
