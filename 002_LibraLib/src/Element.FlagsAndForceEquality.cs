@@ -13,6 +13,6 @@ namespace LibraLib
         internal bool is_clone;
 
 
-        public bool Equals(Force obj) => obj is Element element && (ReferenceEquals(this, element) || Equals(element));
+        public bool Equals(Force force) => force is Element element && (ReferenceEquals(this, element) || Equals(element));
     }
 }
