@@ -1279,8 +1279,7 @@ namespace LibraLib
         /// </summary>
         private static LibraLib.Domain _constrainedBarLengths_StagnationDomain2F_Peripheral(this ForceSet forceSet, LineCurve segment, TransformationConstraint constraint, Domain domain)
         {
-            ForceSet tF = new ForceSet(forceSet.Force2);
-            return _constrainedBarLengths_StagnationDomain1F(tF, segment, constraint, domain);
+            return _constrainedBarLengths_StagnationDomain1F(new ForceSet(forceSet.Force2), segment, constraint, domain);
         }
 
         private static LibraLib.Domain _constrainedBarLengths_StagnationDomain3F_Inbetween(this ForceSet forceSet, Curve[] flatRegionsIn, TransformationConstraint constraint)
@@ -1293,8 +1292,7 @@ namespace LibraLib
         }
         private static LibraLib.Domain _constrainedBarLengths_StagnationDomain3F_Peripheral(this ForceSet forceSet, LineCurve segment, TransformationConstraint constraint, Domain domain)
         {
-            ForceSet tF = new ForceSet(forceSet.Force3);
-            return _constrainedBarLengths_StagnationDomain1F(tF, segment, constraint, domain);
+            return _constrainedBarLengths_StagnationDomain1F(new ForceSet(forceSet.Force3), segment, constraint, domain);
         }
         #endregion
 
@@ -1998,8 +1996,7 @@ namespace LibraLib
         }
         private static LibraLib.Domain _constrainedPredefinedBars_DivergenceDomain2F_Peripheral(this ForceSet forceSet, TransformationConstraint constraint, Domain domain)
         {
-            ForceSet tF = new ForceSet(forceSet.Force2);
-            return _constrainedPredefinedBars_DivergenceDomain1F(tF, constraint, domain);
+            return _constrainedPredefinedBars_DivergenceDomain1F(new ForceSet(forceSet.Force2), constraint, domain);
         }
         #endregion
         #region Equal
