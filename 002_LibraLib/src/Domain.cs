@@ -125,7 +125,7 @@ namespace LibraLib
                 }
             }
                 
-            pts.AddRange(GeometryLib.RhinoConverter.ToPoints((Curve[])SegmentsIn, false));
+            pts.AddRange(GeometryLib.RhinoConverter.ToPoints(SegmentsIn, false));
             pts.AddRange(PointsIn);
             if(Geometry.AreCoplanar(pts.ToArray()))
             {
@@ -460,8 +460,7 @@ namespace LibraLib
 
         private double _bboxDiagonal()
         {
-            BoundingBox bbox = BBox;
-            return bbox.Min.DistanceTo(BBox.Max);
+            return BBox.Min.DistanceTo(BBox.Max);
         }
 
         private Tuple<Curve, Curve[], Plane> _masterVoidsIdentification()
@@ -557,18 +556,18 @@ namespace LibraLib
         {
             if (FlatRegionsIn.Length != 0)
             {
-                Curve closestOutFlat = new LineCurve();
+                Curve closestInFlat = new LineCurve();
 
                 foreach (Curve inFlat in FlatRegionsIn)
                 {
                     if (Geometry.IsPtInsideRegion(pt, inFlat, false))
                     {
-                        closestOutFlat = inFlat;
+                        closestInFlat = inFlat;
                         break;
                     }
                 }
-                if (closestOutFlat.IsValid)
-                    return Geometry.ClosestPtToRegion(pt, closestOutFlat, false);
+                if (closestInFlat.IsValid)
+                    return Geometry.ClosestPtToRegion(pt, closestInFlat, false);
                 return pt;
             }
             else
@@ -675,16 +674,16 @@ namespace LibraLib
 
                 // more than one curve and more specifically to linear case
                 // Determine the total cumulated length:
-                List<double> totalLength = new List<double>() { 0 };
+                List<double> cumulativeLengths = new List<double>() { 0 };
                 double tot_l = 0;
 
                 foreach (LineCurve line in SegmentsIn)
                 {
                     tot_l += line.GetLength();
-                    totalLength.Add(tot_l);
+                    cumulativeLengths.Add(tot_l);
                 }
 
-                var remappedValues = totalLength.Select(r => r / tot_l).ToArray();
+                var remappedValues = cumulativeLengths.Select(r => r / tot_l).ToArray();
 
                 double a;
                 double b;
@@ -720,20 +719,18 @@ namespace LibraLib
                 }
 
                 double remappedTParam = (tParam - a) / (b - a);
-                Point3d pt = selectedCrv.PointAtNormalizedLength(remappedTParam);
-
-                return pt;
+                return selectedCrv.PointAtNormalizedLength(remappedTParam);
             }
             else if (IsPunctual)
             {
-                int pred = Convert.ToInt32(TransformationHelper.RemapValue(
+                int ptIndex = Convert.ToInt32(TransformationHelper.RemapValue(
                     tParam,
                     0,
                     1,
                     0,
                     Convert.ToDouble(PointsIn.Length - 1)));
 
-                return PointsIn[pred];
+                return PointsIn[ptIndex];
             }
             else
             {
@@ -756,8 +753,7 @@ namespace LibraLib
 
         internal Point3d RandomPtInDomain(int seed)
         {
-            Random rnd = new Random(seed);
-            return _randomPtAdvanced(rnd);
+            return _randomPtAdvanced(new Random(seed));
         }
 
 
@@ -1197,15 +1193,15 @@ namespace LibraLib
                 {
                     foreach (Curve reg in domain.FlatRegionsIn)
                     {
-                        Tuple<bool, Curve[]> circleRegIntPts =
+                        Tuple<bool, Curve[]> circleRegIntArcs =
                             Geometry.IntersectionArcsRegionRegion(
                                 reg,
                                 nurbCircle,
                                 Geometry.PlaneFromRegion(reg));
 
-                        if (circleRegIntPts.Item1)
+                        if (circleRegIntArcs.Item1)
                         {
-                            arcs_regs_in.AddRange(circleRegIntPts.Item2);
+                            arcs_regs_in.AddRange(circleRegIntArcs.Item2);
                         }
                     }
                 }
@@ -1216,15 +1212,15 @@ namespace LibraLib
                 {
                     foreach (Curve reg in domain.FlatRegionsOut)
                     {
-                        Tuple<bool, Curve[]> circleRegIntPts =
+                        Tuple<bool, Curve[]> circleRegIntArcs =
                             Geometry.IntersectionArcsRegionRegion(
                                 reg,
                                 nurbCircle,
                                 Geometry.PlaneFromRegion(reg));
 
-                        if (circleRegIntPts.Item1)
+                        if (circleRegIntArcs.Item1)
                         {
-                            arcs_regs_out.AddRange(circleRegIntPts.Item2);
+                            arcs_regs_out.AddRange(circleRegIntArcs.Item2);
                         }
                     }
                 }

@@ -486,24 +486,22 @@ namespace LibraLib
         }
         private static LibraLib.Domain _constrainedBarLengths_ConvergenceDomain2F_InbetweenCentral(this ForceSet forceSet, TransformationConstraint constraint)
         {
-            // The stored names are swapped: the "Min" flags test the maximum bound and the "Max"
-            // flags test the minimum bound.
             Point3d convergePt = forceSet.EntropyRateDomain[0].PointsIn[0];
             // A bar longer than maximumLength rules the point out at once.
-            bool pt1MinValid = forceSet.Point1.Coord.DistanceTo(convergePt) <= constraint.maximumLength;
-            if (!pt1MinValid)
+            bool pt1AtMostMax = forceSet.Point1.Coord.DistanceTo(convergePt) <= constraint.maximumLength;
+            if (!pt1AtMostMax)
                 return new LibraLib.Domain();
-            bool pt1MaxValid = forceSet.Point1.Coord.DistanceTo(convergePt) >= constraint.minimumLength;
+            bool pt1AtLeastMin = forceSet.Point1.Coord.DistanceTo(convergePt) >= constraint.minimumLength;
             // A bar shorter than minimumLength is still accepted when its length is within
             // Geometry.Tolerance. That case is a zero-length bar where the point already coincides
             // with the force point, so no new bar is needed.
-            if (!pt1MaxValid && !(forceSet.Point1.Coord.DistanceTo(convergePt) <= Geometry.Tolerance))
+            if (!pt1AtLeastMin && !(forceSet.Point1.Coord.DistanceTo(convergePt) <= Geometry.Tolerance))
                 return new LibraLib.Domain();
-            bool pt2MinValid = forceSet.Point2.Coord.DistanceTo(convergePt) <= constraint.maximumLength;
-            if (!pt2MinValid)
+            bool pt2AtMostMax = forceSet.Point2.Coord.DistanceTo(convergePt) <= constraint.maximumLength;
+            if (!pt2AtMostMax)
                 return new LibraLib.Domain();
-            bool pt2MaxValid = forceSet.Point2.Coord.DistanceTo(convergePt) >= constraint.minimumLength;
-            if (!pt2MaxValid && !(forceSet.Point2.Coord.DistanceTo(convergePt) <= Geometry.Tolerance))
+            bool pt2AtLeastMin = forceSet.Point2.Coord.DistanceTo(convergePt) >= constraint.minimumLength;
+            if (!pt2AtLeastMin && !(forceSet.Point2.Coord.DistanceTo(convergePt) <= Geometry.Tolerance))
                 return new LibraLib.Domain();
 
             return new LibraLib.Domain(new Point3d[] { convergePt }, new Point3d[] { }, new LineCurve[] { }, new LineCurve[] { }, new Curve[] { }, new Curve[] { }, true);
@@ -876,11 +874,11 @@ namespace LibraLib
         {
             Point3d pt1 = forceSet.Point1.Coord;
             Point3d pt2 = forceSet.Point2.Coord;
-            Vector3d f1 = forceSet.Force2.Direction * forceSet.Force2.Magnitude;
+            Vector3d f2 = forceSet.Force2.Direction * forceSet.Force2.Magnitude;
             ptContainingSeg = new LineCurve();
 
             // Example: unit(pt2-pt1)=(1,0,0), N1=2 and Force2 vector=(0,3,0) give newDir=(-2,3,0).
-            Vector3d newDir = -Geometry.VecFromSubtraction(pt2, pt1, true) * forceSet.N1 + f1;
+            Vector3d newDir = -Geometry.VecFromSubtraction(pt2, pt1, true) * forceSet.N1 + f2;
             Domain intDomain = Domain.IntersectionLineDomain(domain, new Line(pt2, newDir));
             List<Curve> contSegs = new List<Curve>();
             foreach (LineCurve line in intDomain.SegmentsIn)
@@ -1281,8 +1279,7 @@ namespace LibraLib
         /// </summary>
         private static LibraLib.Domain _constrainedBarLengths_StagnationDomain2F_Peripheral(this ForceSet forceSet, LineCurve segment, TransformationConstraint constraint, Domain domain)
         {
-            ForceSet tF = new ForceSet(forceSet.Force2);
-            return _constrainedBarLengths_StagnationDomain1F(tF, segment, constraint, domain);
+            return _constrainedBarLengths_StagnationDomain1F(new ForceSet(forceSet.Force2), segment, constraint, domain);
         }
 
         private static LibraLib.Domain _constrainedBarLengths_StagnationDomain3F_Inbetween(this ForceSet forceSet, Curve[] flatRegionsIn, TransformationConstraint constraint)
@@ -1295,8 +1292,7 @@ namespace LibraLib
         }
         private static LibraLib.Domain _constrainedBarLengths_StagnationDomain3F_Peripheral(this ForceSet forceSet, LineCurve segment, TransformationConstraint constraint, Domain domain)
         {
-            ForceSet tF = new ForceSet(forceSet.Force3);
-            return _constrainedBarLengths_StagnationDomain1F(tF, segment, constraint, domain);
+            return _constrainedBarLengths_StagnationDomain1F(new ForceSet(forceSet.Force3), segment, constraint, domain);
         }
         #endregion
 
@@ -2000,8 +1996,7 @@ namespace LibraLib
         }
         private static LibraLib.Domain _constrainedPredefinedBars_DivergenceDomain2F_Peripheral(this ForceSet forceSet, TransformationConstraint constraint, Domain domain)
         {
-            ForceSet tF = new ForceSet(forceSet.Force2);
-            return _constrainedPredefinedBars_DivergenceDomain1F(tF, constraint, domain);
+            return _constrainedPredefinedBars_DivergenceDomain1F(new ForceSet(forceSet.Force2), constraint, domain);
         }
         #endregion
         #region Equal

@@ -135,8 +135,7 @@ namespace LibraLib
 
             // Calling this can change this instance: a failed first point may switch the rule to
             // Random and advance seedNumber, so later calls on the same object behave differently.
-            Point3d finalPt = this._getPoint(model, dom, forceSet, eR);
-            return finalPt;
+            return this._getPoint(model, dom, forceSet, eR);
         }
 
         internal bool IsNull()
@@ -252,8 +251,7 @@ namespace LibraLib
 
                 default:
                     // This need to be statistically nonprobable =)
-                    var pt = default(Point3d);
-                    return pt;
+                    return default(Point3d);
             }
         }
 
@@ -319,15 +317,15 @@ namespace LibraLib
             // Writes its result into the shared forceSet rather than returning it.
             this._ptOverlapsExistingNodes(model, forceSet, pt);
 
-            bool ok1 = this._ptIsValid(model, forceSet, pt);
+            bool isValid = this._ptIsValid(model, forceSet, pt);
 
-            if (ok1 == false)
+            if (isValid == false)
             {
                 return false;
             }
 
-            bool ok2 = this._ptSatisfiesTransformability(domain, pt);
-            if (ok2 == false)
+            bool isTransformable = this._ptSatisfiesTransformability(domain, pt);
+            if (isTransformable == false)
             {
                 return false;
             }
@@ -1245,7 +1243,7 @@ namespace LibraLib
             var policies = new List<Policy>();
             var maximum = 0;
             // Which one has control
-            var control_item = new int();
+            var control_item = 0;
             // AUTOMATIC COMBINATIONS
             if (entropies > maximum)
             {
