@@ -186,13 +186,11 @@ namespace LibraLib
                             // longer share an instance after loading, and node names on bar ends
                             // are not kept.
                             writer.SetInt32("Bar_FormA_Id", i, bar.StartNode.Id);
-                            var NumericPos_FormA = bar.StartNode.Coord;
                             writer.SetDoubleArray("Bar_FormA_Coord", i, new double[] { bar.StartNode.Coord.X, bar.StartNode.Coord.Y, bar.StartNode.Coord.Z });
                         }
                         if (bar.EndNode != null)
                         {
                             writer.SetInt32("Bar_FormB_Id", i, bar.EndNode.Id);
-                            var NumericPos_FormB = bar.EndNode.Coord;
                             writer.SetDoubleArray("Bar_FormB_Coord", i, new double[] { bar.EndNode.Coord.X, bar.EndNode.Coord.Y, bar.EndNode.Coord.Z });
                         }
                     }
@@ -215,7 +213,6 @@ namespace LibraLib
                         {
                             writer.SetInt32("Force_Anchor_Id", i, this.Value.Forces[i].Anchor.Id);
                             writer.SetString("Force_Anchor_Name", i, this.Value.Forces[i].Anchor.Name);
-                            var NumericPos_Anchor = this.Value.Forces[i].AnchorPoint;
                             // The stored coordinate comes from AnchorPoint, not from Anchor.Coord.
                             // Read uses it as the coordinate of the rebuilt anchor node.
                             writer.SetDoubleArray("Force_Coord", i, new double[] { this.Value.Forces[i].AnchorPoint.X, this.Value.Forces[i].AnchorPoint.Y, this.Value.Forces[i].AnchorPoint.Z });
@@ -316,7 +313,6 @@ namespace LibraLib
                         {
                             writer.SetInt32("InitialForce_Anchor_Id", i, force.Anchor.Id);
                             writer.SetString("InitialForce_Anchor_Name", i, this.Value.InitialForces[i].Anchor.Name);
-                            var NumericPos_Anchor = this.Value.InitialForces[i].AnchorPoint;
                             writer.SetDoubleArray("InitialForce_Coord", i, new double[] { force.AnchorPoint.X, force.AnchorPoint.Y, force.AnchorPoint.Z });
                         }
                         writer.SetDoubleArray("InitialForce_Vector", i, new double[] { force.ForceVec.X, force.ForceVec.Y, force.ForceVec.Z });
@@ -450,7 +446,6 @@ namespace LibraLib
                                     {
                                         writer.SetInt32("ForceSet_F1_Anchor_Id", i, polhist.forceS.forceSet.Force1.Anchor.Id);
                                         writer.SetString("ForceSet_F1_Anchor_Name", i, polhist.forceS.forceSet.Force1.Anchor.Name);
-                                        var NumericPos_Anchor = polhist.forceS.forceSet.Force1.AnchorPoint;
                                         writer.SetDoubleArray("ForceSet_F1_Coord", i, new double[] { polhist.forceS.forceSet.Force1.AnchorPoint.X, polhist.forceS.forceSet.Force1.AnchorPoint.Y, polhist.forceS.forceSet.Force1.AnchorPoint.Z });
                                     }
                                     writer.SetDoubleArray("ForceSet_F1_Vector", i, new double[] { polhist.forceS.forceSet.Force1.ForceVec.X, polhist.forceS.forceSet.Force1.ForceVec.Y, polhist.forceS.forceSet.Force1.ForceVec.Z });
@@ -464,7 +459,6 @@ namespace LibraLib
                                     {
                                         writer.SetInt32("ForceSet_F2_Anchor_Id", i, polhist.forceS.forceSet.Force2.Anchor.Id);
                                         writer.SetString("ForceSet_F2_Anchor_Name", i, polhist.forceS.forceSet.Force2.Anchor.Name);
-                                        var NumericPos_Anchor = polhist.forceS.forceSet.Force2.AnchorPoint;
                                         writer.SetDoubleArray("ForceSet_F2_Coord", i, new double[] { polhist.forceS.forceSet.Force2.AnchorPoint.X, polhist.forceS.forceSet.Force2.AnchorPoint.Y, polhist.forceS.forceSet.Force2.AnchorPoint.Z });
                                     }
                                     writer.SetDoubleArray("ForceSet_F2_Vector", i, new double[] { polhist.forceS.forceSet.Force2.ForceVec.X, polhist.forceS.forceSet.Force2.ForceVec.Y, polhist.forceS.forceSet.Force2.ForceVec.Z });
@@ -478,7 +472,6 @@ namespace LibraLib
                                     {
                                         writer.SetInt32("ForceSet_F3_Anchor_Id", i, polhist.forceS.forceSet.Force3.Anchor.Id);
                                         writer.SetString("ForceSet_F3_Anchor_Name", i, polhist.forceS.forceSet.Force3.Anchor.Name);
-                                        var NumericPos_Anchor = polhist.forceS.forceSet.Force3.AnchorPoint;
                                         writer.SetDoubleArray("ForceSet_F3_Coord", i, new double[] { polhist.forceS.forceSet.Force3.AnchorPoint.X, polhist.forceS.forceSet.Force3.AnchorPoint.Y, polhist.forceS.forceSet.Force3.AnchorPoint.Z });
                                     }
                                     writer.SetDoubleArray("ForceSet_F3_Vector", i, new double[] { polhist.forceS.forceSet.Force3.ForceVec.X, polhist.forceS.forceSet.Force3.ForceVec.Y, polhist.forceS.forceSet.Force3.ForceVec.Z });
@@ -534,7 +527,6 @@ namespace LibraLib
                                 {
                                     writer.SetInt32("Actual_ForceSet_F1_Anchor_Id", i, polhist.Forceset.Force1.Anchor.Id);
                                     writer.SetString("Actual_ForceSet_F1_Anchor_Name", i, polhist.Forceset.Force1.Anchor.Name);
-                                    var NumericPos_Anchor = polhist.Forceset.Force1.AnchorPoint;
                                     writer.SetDoubleArray("Actual_ForceSet_F1_Coord", i, new double[] { polhist.Forceset.Force1.AnchorPoint.X, polhist.Forceset.Force1.AnchorPoint.Y, polhist.Forceset.Force1.AnchorPoint.Z });
                                 }
                                 writer.SetDoubleArray("Actual_ForceSet_F1_Vector", i, new double[] { polhist.Forceset.Force1.ForceVec.X, polhist.Forceset.Force1.ForceVec.Y, polhist.Forceset.Force1.ForceVec.Z });
@@ -548,7 +540,6 @@ namespace LibraLib
                                 {
                                     writer.SetInt32("Actual_ForceSet_F2_Anchor_Id", i, polhist.Forceset.Force2.Anchor.Id);
                                     writer.SetString("Actual_ForceSet_F2_Anchor_Name", i, polhist.Forceset.Force2.Anchor.Name);
-                                    var NumericPos_Anchor = polhist.Forceset.Force2.AnchorPoint;
                                     writer.SetDoubleArray("Actual_ForceSet_F2_Coord", i, new double[] { polhist.Forceset.Force2.AnchorPoint.X, polhist.Forceset.Force2.AnchorPoint.Y, polhist.Forceset.Force2.AnchorPoint.Z });
                                 }
                                 writer.SetDoubleArray("Actual_ForceSet_F2_Vector", i, new double[] { polhist.Forceset.Force2.ForceVec.X, polhist.Forceset.Force2.ForceVec.Y, polhist.Forceset.Force2.ForceVec.Z });
@@ -562,7 +553,6 @@ namespace LibraLib
                                 {
                                     writer.SetInt32("Actual_ForceSet_F3_Anchor_Id", i, polhist.Forceset.Force3.Anchor.Id);
                                     writer.SetString("Actual_ForceSet_F3_Anchor_Name", i, polhist.Forceset.Force3.Anchor.Name);
-                                    var NumericPos_Anchor = polhist.Forceset.Force3.AnchorPoint;
                                     writer.SetDoubleArray("Actual_ForceSet_F3_Coord", i, new double[] { polhist.Forceset.Force3.AnchorPoint.X, polhist.Forceset.Force3.AnchorPoint.Y, polhist.Forceset.Force3.AnchorPoint.Z });
                                 }
                                 writer.SetDoubleArray("Actual_ForceSet_F3_Vector", i, new double[] { polhist.Forceset.Force3.ForceVec.X, polhist.Forceset.Force3.ForceVec.Y, polhist.Forceset.Force3.ForceVec.Z });
