@@ -372,12 +372,12 @@ namespace LibraLib
                             // and false for flags.
                             try
                             {
-                                writer.SetDouble("tParameter", i, (double)polhist.nodeP.tParam);
+                                writer.SetDouble("tParameter", i, polhist.nodeP.tParam);
                             }
                             catch { }
                             try
                             {
-                                writer.SetDouble("Angle", i, (double)polhist.nodeP.angle);
+                                writer.SetDouble("Angle", i, polhist.nodeP.angle);
                             }
                             catch { }
                             try
@@ -387,12 +387,12 @@ namespace LibraLib
                             catch { }
                             try
                             {
-                                writer.SetDouble("ClearanceDistance", i, (double)polhist.nodeP.clearanceDistance);
+                                writer.SetDouble("ClearanceDistance", i, polhist.nodeP.clearanceDistance);
                             }
                             catch { }
                             try
                             {
-                                writer.SetInt32("NodePlacementSeedNumber", i, (int)polhist.nodeP.seedNumber);
+                                writer.SetInt32("NodePlacementSeedNumber", i, polhist.nodeP.seedNumber);
                             }
                             catch { }
 
@@ -492,7 +492,7 @@ namespace LibraLib
                             catch { }
                             try
                             {
-                                writer.SetInt32("ForceIndeterminacies_SeedNumber", i, (int)polhist.forceI.seedNumber);
+                                writer.SetInt32("ForceIndeterminacies_SeedNumber", i, polhist.forceI.seedNumber);
                             }
                             catch { }
 
@@ -503,8 +503,8 @@ namespace LibraLib
                                 writer.SetInt32("TransformationConstraint", i, (int)polhist.constraint.Type);
                             if (polhist.constraint?.Type == ConstraintType.BoundedBarLengths)
                             {
-                                writer.SetDouble("MinLength", i, (double)polhist.constraint.minimumLength);
-                                writer.SetDouble("MaxLength", i, (double)polhist.constraint.maximumLength);
+                                writer.SetDouble("MinLength", i, polhist.constraint.minimumLength);
+                                writer.SetDouble("MaxLength", i, polhist.constraint.maximumLength);
                             }
                             if (polhist.constraint?.Type == ConstraintType.PredefinedBars)
                             {
