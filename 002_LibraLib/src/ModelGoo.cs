@@ -1544,11 +1544,11 @@ namespace LibraLib
             var newForcesHistory = new Dictionary<int, GeometryLib.Vector[]>();
             if (reader.ItemExists("ForcesHistoryCount"))
             {
-                int ForceCoord3dTransformationsCounter = reader.GetInt32("ForcesHistoryCount");
+                int forcesHistoryCount = reader.GetInt32("ForcesHistoryCount");
 
-                if (ForceCoord3dTransformationsCounter > 0)
+                if (forcesHistoryCount > 0)
                 {
-                    for (int i = 0; i < ForceCoord3dTransformationsCounter; i++)
+                    for (int i = 0; i < forcesHistoryCount; i++)
                     {
                         // The vector count comes from the parent chunk and the vectors from the
                         // child chunk with the same index, matching the layout produced by Write.
