@@ -1166,29 +1166,29 @@ namespace LibraLib
 
                             try
                             {
-                                Force newForce = new Force(forceF1Id,
+                                monomialForce = new Force(forceF1Id,
                                 forceF1Vec,
                                 new Node(forceAnchorF1id, forceAnchorF1Coord) { Name = forceAnchorF1name },
                                 forceF1isPushing)
-                                { Name = forceF1name }; monomialForce = newForce;
+                                { Name = forceF1name };
                             }
                             catch { }
                             try
                             {
-                                Force newForce = new Force(forceF2Id,
+                                binomialForce = new Force(forceF2Id,
                                 forceF2Vec,
                                 new Node(forceAnchorF2id, forceAnchorF2Coord) { Name = forceAnchorF2name },
                                 forceF2isPushing)
-                                { Name = forceF2name }; binomialForce = newForce;
+                                { Name = forceF2name };
                             }
                             catch { }
                             try
                             {
-                                Force newForce = new Force(forceF3Id,
+                                trinomialForce = new Force(forceF3Id,
                                 forceF3Vec,
                                 new Node(forceAnchorF3id, forceAnchorF3Coord) { Name = forceAnchorF3name },
                                 forceF3isPushing)
-                                { Name = forceF3name }; trinomialForce = newForce;
+                                { Name = forceF3name };
                             }
                             catch { }
 
@@ -1472,29 +1472,29 @@ namespace LibraLib
 
                         try
                         {
-                            Force newForce = new Force(actualforceF1Id,
+                            actualmonomialForce = new Force(actualforceF1Id,
                             actualforceF1Vec,
                             new Node(actualforceAnchorF1id, actualforceAnchorF1Coord) { Name = actualforceAnchorF1name },
                             actualforceF1isPushing)
-                            { Name = actualforceF1name }; actualmonomialForce = newForce;
+                            { Name = actualforceF1name };
                         }
                         catch { }
                         try
                         {
-                            Force newForce = new Force(actualforceF2Id,
+                            actualbinomialForce = new Force(actualforceF2Id,
                             actualforceF2Vec,
                             new Node(actualforceAnchorF2id, actualforceAnchorF2Coord) { Name = actualforceAnchorF2name },
                             actualforceF2isPushing)
-                            { Name = actualforceF2name }; actualbinomialForce = newForce;
+                            { Name = actualforceF2name };
                         }
                         catch { }
                         try
                         {
-                            Force newForce = new Force(actualforceF3Id,
+                            actualtrinomialForce = new Force(actualforceF3Id,
                             actualforceF3Vec,
                             new Node(actualforceAnchorF3id, actualforceAnchorF3Coord) { Name = actualforceAnchorF3name },
                             actualforceF3isPushing)
-                            { Name = actualforceF3name }; actualtrinomialForce = newForce;
+                            { Name = actualforceF3name };
                         }
                         catch { }
 
