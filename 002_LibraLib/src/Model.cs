@@ -188,7 +188,6 @@ namespace LibraLib
         /// </summary>
         public Model(Model model_to_copy, Vector3d vec)
         {
-            Vector translate_vec = new Vector(vec.X, vec.Y, vec.Z);
             _nextElementId = model_to_copy._nextElementId;
 
             _id = _nextId;
@@ -314,7 +313,7 @@ namespace LibraLib
             foreach (Vector3d vec in vecs)
             {
                 var v = new Vector(vec.X, vec.Y, vec.Z);
-                var f_ = _addSingleForce(v, p, false);
+                _addSingleForce(v, p, false);
             }
 
             _initialForces = new Force[model_to_copy._initialForces.Length];
@@ -1216,8 +1215,8 @@ namespace LibraLib
         }
         private void _replaceBar(Bar bar)
         {
-            var f_1 = _addSingleForce(bar.ForceAtStart, bar.StartNode, false);
-            var f_2 = _addSingleForce(bar.ForceAtEnd, bar.EndNode, false);
+            _addSingleForce(bar.ForceAtStart, bar.StartNode, false);
+            _addSingleForce(bar.ForceAtEnd, bar.EndNode, false);
         }
 
         private List<string> _getTabularPerformance()
