@@ -1173,8 +1173,7 @@ namespace LibraLib
             }
             if (correctPoint == false)
             {
-                Node p = CreateNode(pt4);
-                return p;
+                return CreateNode(pt4);
             }
             return Nodes[i];
         }
@@ -1280,10 +1279,9 @@ namespace LibraLib
                     if (intersection.Item1 == true)
                     {
                         var ptOnBar = intersection.Item2;
-                        var ptOnBar2 = new Point3d(ptOnBar.X, ptOnBar.Y, ptOnBar.Z);
-                        if (ptOnBar.DistanceTo(bar2.PointAtStart) > (Geometry.Tolerance) && ptOnBar.DistanceTo(bar2.PointAtEnd) > (Geometry.Tolerance) && !seen_intersections.Contains(ptOnBar2))
+                        if (ptOnBar.DistanceTo(bar2.PointAtStart) > (Geometry.Tolerance) && ptOnBar.DistanceTo(bar2.PointAtEnd) > (Geometry.Tolerance) && !seen_intersections.Contains(ptOnBar))
                         {
-                            seen_intersections.Add(ptOnBar2);
+                            seen_intersections.Add(ptOnBar);
                         }
                     }
                 }
