@@ -57,7 +57,7 @@ namespace LibraLib
             _designDomain = d;
             _temp = new List<int>();
 
-            List<Force> temp_force_sets = new List<Force>(); 
+            List<Force> initial_forces = new List<Force>(); 
 
             for (int i = 0; i < points.Count; i++)
             {
@@ -65,11 +65,11 @@ namespace LibraLib
                 // point and a pair of opposite forces there, both marked pushing. Only the first
                 // of the pair is listed in _temp.
                 Force[] temp_forces = _addForce(new Vector(-vecs[i].X, -vecs[i].Y, -vecs[i].Z), points[i], true);
-                temp_force_sets.AddRange(temp_forces);
+                initial_forces.AddRange(temp_forces);
 
                 _temp.Add(temp_forces[0].Id);
             }
-            _initialForces = temp_force_sets.ToArray();
+            _initialForces = initial_forces.ToArray();
             _rhinoBars = new List<LineCurve> { };
             _forcesHistory = new Dictionary<int, Vector[]>() { };
             _policiesHistory = new Dictionary<int, PolicyHistory>() { };
@@ -1033,11 +1033,11 @@ namespace LibraLib
                 }
                 if (forces_with_same_anchor.Count > 1)
                 {
-                    Vector3d temp = new Vector3d();
+                    Vector3d sum = new Vector3d();
                     
                     foreach (var force_with_same_anchor in forces_with_same_anchor)
                     {
-                        temp += force_with_same_anchor.Direction * force_with_same_anchor.Magnitude;
+                        sum += force_with_same_anchor.Direction * force_with_same_anchor.Magnitude;
 
                         var idTemp = force_with_same_anchor.Id;
                         if (Temp.Contains(idTemp))
@@ -1046,7 +1046,7 @@ namespace LibraLib
                         }
                         RemoveForce(force_with_same_anchor);
                     }
-                    var sumVec = RhinoConverter.ToVector(temp);
+                    var sumVec = RhinoConverter.ToVector(sum);
                     if (sumVec.Norm != 0)
                     {
                         if (AlgebraRoutines.Abs(sumVec.Norm) > tolerance)
@@ -1236,7 +1236,7 @@ namespace LibraLib
         /// </summary>
         private double _getStaticAction()
         {
-            double _temp = 0;
+            double staticAction = 0;
             if (Bars.Length != 0)
             {
                 foreach (Bar _bar in Bars)
@@ -1244,10 +1244,10 @@ namespace LibraLib
                     var f_ = Math.Abs(_bar.ForceMagnitude);
                     var l_ = _bar.Length;
 
-                    _temp += f_ * l_;
+                    staticAction += f_ * l_;
                 }
             }
-            return _temp;
+            return staticAction;
         }
         private Node[] _getInitialNodes()
         {
@@ -1495,10 +1495,10 @@ namespace LibraLib
         /// </summary>
         public static string ReturnAlternativeElementName(string name)
         {
-            var temp = name.ToUpper().Split('-');
-            if (temp.Length == 2)
+            var parts = name.ToUpper().Split('-');
+            if (parts.Length == 2)
             {
-                return temp[1] +  "-" + temp[0];
+                return parts[1] +  "-" + parts[0];
             }
             return name.ToUpper();
         }
