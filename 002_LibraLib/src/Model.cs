@@ -262,7 +262,7 @@ namespace LibraLib
         /// Copy plus extra interim forces at the given point. Each vector in vecs is added at that
         /// point and recorded in _temp.
         /// </summary>
-        public Model(Model model_to_copy, Point3d node, List<Vector3d> vecs)
+        public Model(Model model_to_copy, Point3d point, List<Vector3d> vecs)
         {
             _nextElementId = model_to_copy._nextElementId;
             _id = _nextId;
@@ -270,19 +270,19 @@ namespace LibraLib
             _nodes = new Storage<Node>();
             _bars = new Storage<Bar>();
             _forces = new Storage<Force>();
-            foreach (Node node_ in model_to_copy._nodes)
+            foreach (Node node in model_to_copy._nodes)
             {
-                Node node_copy = new Node(node_.Id, node_.Coord)
+                Node node_copy = new Node(node.Id, node.Coord)
                 {
-                    Name = node_.Name,
-                    _visibilityDomain = node_.VisibilityDomain
+                    Name = node.Name,
+                    _visibilityDomain = node.VisibilityDomain
                 };
                 _nodes.Add(node_copy);
             }
             // Resolved after nodes are copied and before bars and forces, so a node already within
             // tolerance of the point is reused instead of duplicated. A new node created here is
             // included when adjacency is rebuilt.
-            var p = _introducedPoint(node); 
+            var p = _introducedPoint(point); 
             foreach (Bar bar in model_to_copy._bars)
             {
                 Bar bar_copy = new Bar(bar.Id, _nodes[bar.StartNode.Id], _nodes[bar.EndNode.Id])
