@@ -259,15 +259,15 @@ namespace LibraLib
         /// </summary>
         public List<E> ToOrderedList()
         {
-            var hack = sequence.Keys.ToList();
-            hack.Sort();
+            var slots = sequence.Keys.ToList();
+            slots.Sort();
 
-            List<E> foo = new List<E>();
-            foreach (int id in hack)
+            List<E> ordered = new List<E>();
+            foreach (int slot in slots)
             {
-                foo.Add(storage[sequence[id]]);
+                ordered.Add(storage[sequence[slot]]);
             }
-            return foo;
+            return ordered;
         }
         public List<int> Ids()
         {
