@@ -101,8 +101,8 @@ namespace LibraLib
         /// <returns>Returns the added element</returns>
         public E Add(E obj)
         {
-            bool a;
-            return Add(obj, out a);
+            bool success;
+            return Add(obj, out success);
         }
         public void AddRange(IEnumerable<E> to_add, out int successful_additions)
         {
@@ -116,8 +116,8 @@ namespace LibraLib
         }
         public void AddRange(IEnumerable<E> to_add)
         {
-            int a;
-            AddRange(to_add, out a);
+            int successful_additions;
+            AddRange(to_add, out successful_additions);
         }
         /// <summary>
         /// Adds other's elements to this storage in other's order, each taking the next slot here;
@@ -192,8 +192,8 @@ namespace LibraLib
         }
         public Storage<E> GetByName(string elementName)
         {
-            bool a;
-            return GetByName(elementName, out a);
+            bool found;
+            return GetByName(elementName, out found);
         }
 
         public E GetById(int elementId, out bool found)
@@ -206,8 +206,8 @@ namespace LibraLib
         }
         public E GetById(int elementId)
         {
-            bool a;
-            return GetById(elementId, out a);
+            bool found;
+            return GetById(elementId, out found);
         }
 
 
