@@ -190,8 +190,8 @@ namespace LibraLib
 			// position can satisfy that stage, so the set is dropped at once.
 			var edomain = DomainBuild.EntropyRateDomain(this, eR, domain);
 			if (edomain.IsEmpty) return false;
-			var entropyd = DomainBuild.ConstructDomain(this, eR, domain);
-			if (entropyd.IsEmpty) return false;
+			var constructd = DomainBuild.ConstructDomain(this, eR, domain);
+			if (constructd.IsEmpty) return false;
 			// With no constraint the constrained domain is never built and ConstrainedDomain stays
 			// as it was.
 			if (constraint.Type == ConstraintType.Undefined) return true;
