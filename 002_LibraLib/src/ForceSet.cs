@@ -348,15 +348,15 @@ namespace LibraLib
 				case ForceSetType.Monomial:
 					break;
 				case ForceSetType.Binomial:
-					bool c11 = _areNodesConnected(this.Point1, this.Point2); // a - b
-					if (c11) return false;
+					bool c01 = _areNodesConnected(this.Point1, this.Point2); // a - b
+					if (c01) return false;
 				break;
 				case ForceSetType.Trinomial:
-					bool c12 = _areNodesConnected(this.Point1, this.Point2);      // b - a
-					bool c13 = _areNodesConnected(this.Point2, this.Point3);      // b - c
+					bool c10 = _areNodesConnected(this.Point1, this.Point2);      // b - a
+					bool c12 = _areNodesConnected(this.Point2, this.Point3);      // b - c
 					// A Trinomial set is rejected when Point1-Point2 or Point2-Point3 is already
 					// linked, since either existing link would be repeated.
-					if (c12 || c13) return false;
+					if (c10 || c12) return false;
 					switch (this.Configuration)
         	        {
                 	    case TopologicalConfiguration.Inbetween:
@@ -364,8 +364,8 @@ namespace LibraLib
 						case TopologicalConfiguration.Peripheral:
 							break;
 						case TopologicalConfiguration.Central:
-							bool c23 = _areNodesConnected(this.Point3, this.Point1); // c - a
-							if (c23) return false;
+							bool c20 = _areNodesConnected(this.Point3, this.Point1); // c - a
+							if (c20) return false;
 						break;
 					}
 					break;
