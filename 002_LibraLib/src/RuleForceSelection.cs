@@ -2778,13 +2778,13 @@ namespace LibraLib
                     // For a pair at distances 3 and 5 from the point, the score is (3 + 5) / 2 =
                     // 4. The two orderings of the same pair get equal scores and are separated
                     // only by the comparer.
-                    double test = (forceset.Point1.Coord.DistanceTo(point) + forceset.Point2.Coord.DistanceTo(point)) / 2;
+                    double meanDistance = (forceset.Point1.Coord.DistanceTo(point) + forceset.Point2.Coord.DistanceTo(point)) / 2;
                     // Pairs and triples whose mean distance is within Geometry.Tolerance are
                     // dropped from the result entirely, not ranked first. Monomials have no such
                     // filter.
-                    if (test > Geometry.Tolerance)
+                    if (meanDistance > Geometry.Tolerance)
                     {
-                        dictionary.Add(forceset, Math.Round(test, 4));
+                        dictionary.Add(forceset, Math.Round(meanDistance, 4));
                     }
                 }
                 else if (forceset.Type == ForceSetType.Trinomial)
@@ -2793,10 +2793,10 @@ namespace LibraLib
                     // silently left out, and an all-triple input returns an empty list.
                     if (!designdomain.IsPlanar)
                     {
-                        double test = (forceset.Point1.Coord.DistanceTo(point) + forceset.Point2.Coord.DistanceTo(point) + forceset.Point3.Coord.DistanceTo(point)) / 3;
-                        if (test > Geometry.Tolerance)
+                        double meanDistance = (forceset.Point1.Coord.DistanceTo(point) + forceset.Point2.Coord.DistanceTo(point) + forceset.Point3.Coord.DistanceTo(point)) / 3;
+                        if (meanDistance > Geometry.Tolerance)
                         {
-                            dictionary.Add(forceset, Math.Round(test, 4));
+                            dictionary.Add(forceset, Math.Round(meanDistance, 4));
                         }
                     }
 
