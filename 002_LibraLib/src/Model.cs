@@ -57,7 +57,7 @@ namespace LibraLib
             _designDomain = d;
             _temp = new List<int>();
 
-            List<Force> temp_force_sets = new List<Force>(); 
+            List<Force> initial_forces = new List<Force>(); 
 
             for (int i = 0; i < points.Count; i++)
             {
@@ -65,11 +65,11 @@ namespace LibraLib
                 // point and a pair of opposite forces there, both marked pushing. Only the first
                 // of the pair is listed in _temp.
                 Force[] temp_forces = _addForce(new Vector(-vecs[i].X, -vecs[i].Y, -vecs[i].Z), points[i], true);
-                temp_force_sets.AddRange(temp_forces);
+                initial_forces.AddRange(temp_forces);
 
                 _temp.Add(temp_forces[0].Id);
             }
-            _initialForces = temp_force_sets.ToArray();
+            _initialForces = initial_forces.ToArray();
             _rhinoBars = new List<LineCurve> { };
             _forcesHistory = new Dictionary<int, Vector[]>() { };
             _policiesHistory = new Dictionary<int, PolicyHistory>() { };
@@ -188,7 +188,6 @@ namespace LibraLib
         /// </summary>
         public Model(Model model_to_copy, Vector3d vec)
         {
-            Vector translate_vec = new Vector(vec.X, vec.Y, vec.Z);
             _nextElementId = model_to_copy._nextElementId;
 
             _id = _nextId;
@@ -263,7 +262,7 @@ namespace LibraLib
         /// Copy plus extra interim forces at the given point. Each vector in vecs is added at that
         /// point and recorded in _temp.
         /// </summary>
-        public Model(Model model_to_copy, Point3d node, List<Vector3d> vecs)
+        public Model(Model model_to_copy, Point3d point, List<Vector3d> vecs)
         {
             _nextElementId = model_to_copy._nextElementId;
             _id = _nextId;
@@ -271,19 +270,19 @@ namespace LibraLib
             _nodes = new Storage<Node>();
             _bars = new Storage<Bar>();
             _forces = new Storage<Force>();
-            foreach (Node node_ in model_to_copy._nodes)
+            foreach (Node node in model_to_copy._nodes)
             {
-                Node node_copy = new Node(node_.Id, node_.Coord)
+                Node node_copy = new Node(node.Id, node.Coord)
                 {
-                    Name = node_.Name,
-                    _visibilityDomain = node_.VisibilityDomain
+                    Name = node.Name,
+                    _visibilityDomain = node.VisibilityDomain
                 };
                 _nodes.Add(node_copy);
             }
             // Resolved after nodes are copied and before bars and forces, so a node already within
             // tolerance of the point is reused instead of duplicated. A new node created here is
             // included when adjacency is rebuilt.
-            var p = _introducedPoint(node); 
+            var p = _introducedPoint(point); 
             foreach (Bar bar in model_to_copy._bars)
             {
                 Bar bar_copy = new Bar(bar.Id, _nodes[bar.StartNode.Id], _nodes[bar.EndNode.Id])
@@ -314,7 +313,7 @@ namespace LibraLib
             foreach (Vector3d vec in vecs)
             {
                 var v = new Vector(vec.X, vec.Y, vec.Z);
-                var f_ = _addSingleForce(v, p, false);
+                _addSingleForce(v, p, false);
             }
 
             _initialForces = new Force[model_to_copy._initialForces.Length];
@@ -1034,11 +1033,11 @@ namespace LibraLib
                 }
                 if (forces_with_same_anchor.Count > 1)
                 {
-                    Vector3d temp = new Vector3d();
+                    Vector3d sum = new Vector3d();
                     
                     foreach (var force_with_same_anchor in forces_with_same_anchor)
                     {
-                        temp += force_with_same_anchor.Direction * force_with_same_anchor.Magnitude;
+                        sum += force_with_same_anchor.Direction * force_with_same_anchor.Magnitude;
 
                         var idTemp = force_with_same_anchor.Id;
                         if (Temp.Contains(idTemp))
@@ -1047,7 +1046,7 @@ namespace LibraLib
                         }
                         RemoveForce(force_with_same_anchor);
                     }
-                    var sumVec = RhinoConverter.ToVector(temp);
+                    var sumVec = RhinoConverter.ToVector(sum);
                     if (sumVec.Norm != 0)
                     {
                         if (AlgebraRoutines.Abs(sumVec.Norm) > tolerance)
@@ -1174,8 +1173,7 @@ namespace LibraLib
             }
             if (correctPoint == false)
             {
-                Node p = CreateNode(pt4);
-                return p;
+                return CreateNode(pt4);
             }
             return Nodes[i];
         }
@@ -1216,8 +1214,8 @@ namespace LibraLib
         }
         private void _replaceBar(Bar bar)
         {
-            var f_1 = _addSingleForce(bar.ForceAtStart, bar.StartNode, false);
-            var f_2 = _addSingleForce(bar.ForceAtEnd, bar.EndNode, false);
+            _addSingleForce(bar.ForceAtStart, bar.StartNode, false);
+            _addSingleForce(bar.ForceAtEnd, bar.EndNode, false);
         }
 
         private List<string> _getTabularPerformance()
@@ -1238,7 +1236,7 @@ namespace LibraLib
         /// </summary>
         private double _getStaticAction()
         {
-            double _temp = 0;
+            double staticAction = 0;
             if (Bars.Length != 0)
             {
                 foreach (Bar _bar in Bars)
@@ -1246,10 +1244,10 @@ namespace LibraLib
                     var f_ = Math.Abs(_bar.ForceMagnitude);
                     var l_ = _bar.Length;
 
-                    _temp += f_ * l_;
+                    staticAction += f_ * l_;
                 }
             }
-            return _temp;
+            return staticAction;
         }
         private Node[] _getInitialNodes()
         {
@@ -1281,10 +1279,9 @@ namespace LibraLib
                     if (intersection.Item1 == true)
                     {
                         var ptOnBar = intersection.Item2;
-                        var ptOnBar2 = new Point3d(ptOnBar.X, ptOnBar.Y, ptOnBar.Z);
-                        if (ptOnBar.DistanceTo(bar2.PointAtStart) > (Geometry.Tolerance) && ptOnBar.DistanceTo(bar2.PointAtEnd) > (Geometry.Tolerance) && !seen_intersections.Contains(ptOnBar2))
+                        if (ptOnBar.DistanceTo(bar2.PointAtStart) > (Geometry.Tolerance) && ptOnBar.DistanceTo(bar2.PointAtEnd) > (Geometry.Tolerance) && !seen_intersections.Contains(ptOnBar))
                         {
-                            seen_intersections.Add(ptOnBar2);
+                            seen_intersections.Add(ptOnBar);
                         }
                     }
                 }
@@ -1498,10 +1495,10 @@ namespace LibraLib
         /// </summary>
         public static string ReturnAlternativeElementName(string name)
         {
-            var temp = name.ToUpper().Split('-');
-            if (temp.Length == 2)
+            var parts = name.ToUpper().Split('-');
+            if (parts.Length == 2)
             {
-                return temp[1] +  "-" + temp[0];
+                return parts[1] +  "-" + parts[0];
             }
             return name.ToUpper();
         }

@@ -186,13 +186,11 @@ namespace LibraLib
                             // longer share an instance after loading, and node names on bar ends
                             // are not kept.
                             writer.SetInt32("Bar_FormA_Id", i, bar.StartNode.Id);
-                            var NumericPos_FormA = bar.StartNode.Coord;
                             writer.SetDoubleArray("Bar_FormA_Coord", i, new double[] { bar.StartNode.Coord.X, bar.StartNode.Coord.Y, bar.StartNode.Coord.Z });
                         }
                         if (bar.EndNode != null)
                         {
                             writer.SetInt32("Bar_FormB_Id", i, bar.EndNode.Id);
-                            var NumericPos_FormB = bar.EndNode.Coord;
                             writer.SetDoubleArray("Bar_FormB_Coord", i, new double[] { bar.EndNode.Coord.X, bar.EndNode.Coord.Y, bar.EndNode.Coord.Z });
                         }
                     }
@@ -215,7 +213,6 @@ namespace LibraLib
                         {
                             writer.SetInt32("Force_Anchor_Id", i, this.Value.Forces[i].Anchor.Id);
                             writer.SetString("Force_Anchor_Name", i, this.Value.Forces[i].Anchor.Name);
-                            var NumericPos_Anchor = this.Value.Forces[i].AnchorPoint;
                             // The stored coordinate comes from AnchorPoint, not from Anchor.Coord.
                             // Read uses it as the coordinate of the rebuilt anchor node.
                             writer.SetDoubleArray("Force_Coord", i, new double[] { this.Value.Forces[i].AnchorPoint.X, this.Value.Forces[i].AnchorPoint.Y, this.Value.Forces[i].AnchorPoint.Z });
@@ -316,7 +313,6 @@ namespace LibraLib
                         {
                             writer.SetInt32("InitialForce_Anchor_Id", i, force.Anchor.Id);
                             writer.SetString("InitialForce_Anchor_Name", i, this.Value.InitialForces[i].Anchor.Name);
-                            var NumericPos_Anchor = this.Value.InitialForces[i].AnchorPoint;
                             writer.SetDoubleArray("InitialForce_Coord", i, new double[] { force.AnchorPoint.X, force.AnchorPoint.Y, force.AnchorPoint.Z });
                         }
                         writer.SetDoubleArray("InitialForce_Vector", i, new double[] { force.ForceVec.X, force.ForceVec.Y, force.ForceVec.Z });
@@ -376,12 +372,12 @@ namespace LibraLib
                             // and false for flags.
                             try
                             {
-                                writer.SetDouble("tParameter", i, (double)polhist.nodeP.tParam);
+                                writer.SetDouble("tParameter", i, polhist.nodeP.tParam);
                             }
                             catch { }
                             try
                             {
-                                writer.SetDouble("Angle", i, (double)polhist.nodeP.angle);
+                                writer.SetDouble("Angle", i, polhist.nodeP.angle);
                             }
                             catch { }
                             try
@@ -391,12 +387,12 @@ namespace LibraLib
                             catch { }
                             try
                             {
-                                writer.SetDouble("ClearanceDistance", i, (double)polhist.nodeP.clearanceDistance);
+                                writer.SetDouble("ClearanceDistance", i, polhist.nodeP.clearanceDistance);
                             }
                             catch { }
                             try
                             {
-                                writer.SetInt32("NodePlacementSeedNumber", i, (int)polhist.nodeP.seedNumber);
+                                writer.SetInt32("NodePlacementSeedNumber", i, polhist.nodeP.seedNumber);
                             }
                             catch { }
 
@@ -450,7 +446,6 @@ namespace LibraLib
                                     {
                                         writer.SetInt32("ForceSet_F1_Anchor_Id", i, polhist.forceS.forceSet.Force1.Anchor.Id);
                                         writer.SetString("ForceSet_F1_Anchor_Name", i, polhist.forceS.forceSet.Force1.Anchor.Name);
-                                        var NumericPos_Anchor = polhist.forceS.forceSet.Force1.AnchorPoint;
                                         writer.SetDoubleArray("ForceSet_F1_Coord", i, new double[] { polhist.forceS.forceSet.Force1.AnchorPoint.X, polhist.forceS.forceSet.Force1.AnchorPoint.Y, polhist.forceS.forceSet.Force1.AnchorPoint.Z });
                                     }
                                     writer.SetDoubleArray("ForceSet_F1_Vector", i, new double[] { polhist.forceS.forceSet.Force1.ForceVec.X, polhist.forceS.forceSet.Force1.ForceVec.Y, polhist.forceS.forceSet.Force1.ForceVec.Z });
@@ -464,7 +459,6 @@ namespace LibraLib
                                     {
                                         writer.SetInt32("ForceSet_F2_Anchor_Id", i, polhist.forceS.forceSet.Force2.Anchor.Id);
                                         writer.SetString("ForceSet_F2_Anchor_Name", i, polhist.forceS.forceSet.Force2.Anchor.Name);
-                                        var NumericPos_Anchor = polhist.forceS.forceSet.Force2.AnchorPoint;
                                         writer.SetDoubleArray("ForceSet_F2_Coord", i, new double[] { polhist.forceS.forceSet.Force2.AnchorPoint.X, polhist.forceS.forceSet.Force2.AnchorPoint.Y, polhist.forceS.forceSet.Force2.AnchorPoint.Z });
                                     }
                                     writer.SetDoubleArray("ForceSet_F2_Vector", i, new double[] { polhist.forceS.forceSet.Force2.ForceVec.X, polhist.forceS.forceSet.Force2.ForceVec.Y, polhist.forceS.forceSet.Force2.ForceVec.Z });
@@ -478,7 +472,6 @@ namespace LibraLib
                                     {
                                         writer.SetInt32("ForceSet_F3_Anchor_Id", i, polhist.forceS.forceSet.Force3.Anchor.Id);
                                         writer.SetString("ForceSet_F3_Anchor_Name", i, polhist.forceS.forceSet.Force3.Anchor.Name);
-                                        var NumericPos_Anchor = polhist.forceS.forceSet.Force3.AnchorPoint;
                                         writer.SetDoubleArray("ForceSet_F3_Coord", i, new double[] { polhist.forceS.forceSet.Force3.AnchorPoint.X, polhist.forceS.forceSet.Force3.AnchorPoint.Y, polhist.forceS.forceSet.Force3.AnchorPoint.Z });
                                     }
                                     writer.SetDoubleArray("ForceSet_F3_Vector", i, new double[] { polhist.forceS.forceSet.Force3.ForceVec.X, polhist.forceS.forceSet.Force3.ForceVec.Y, polhist.forceS.forceSet.Force3.ForceVec.Z });
@@ -499,7 +492,7 @@ namespace LibraLib
                             catch { }
                             try
                             {
-                                writer.SetInt32("ForceIndeterminacies_SeedNumber", i, (int)polhist.forceI.seedNumber);
+                                writer.SetInt32("ForceIndeterminacies_SeedNumber", i, polhist.forceI.seedNumber);
                             }
                             catch { }
 
@@ -510,8 +503,8 @@ namespace LibraLib
                                 writer.SetInt32("TransformationConstraint", i, (int)polhist.constraint.Type);
                             if (polhist.constraint?.Type == ConstraintType.BoundedBarLengths)
                             {
-                                writer.SetDouble("MinLength", i, (double)polhist.constraint.minimumLength);
-                                writer.SetDouble("MaxLength", i, (double)polhist.constraint.maximumLength);
+                                writer.SetDouble("MinLength", i, polhist.constraint.minimumLength);
+                                writer.SetDouble("MaxLength", i, polhist.constraint.maximumLength);
                             }
                             if (polhist.constraint?.Type == ConstraintType.PredefinedBars)
                             {
@@ -534,7 +527,6 @@ namespace LibraLib
                                 {
                                     writer.SetInt32("Actual_ForceSet_F1_Anchor_Id", i, polhist.Forceset.Force1.Anchor.Id);
                                     writer.SetString("Actual_ForceSet_F1_Anchor_Name", i, polhist.Forceset.Force1.Anchor.Name);
-                                    var NumericPos_Anchor = polhist.Forceset.Force1.AnchorPoint;
                                     writer.SetDoubleArray("Actual_ForceSet_F1_Coord", i, new double[] { polhist.Forceset.Force1.AnchorPoint.X, polhist.Forceset.Force1.AnchorPoint.Y, polhist.Forceset.Force1.AnchorPoint.Z });
                                 }
                                 writer.SetDoubleArray("Actual_ForceSet_F1_Vector", i, new double[] { polhist.Forceset.Force1.ForceVec.X, polhist.Forceset.Force1.ForceVec.Y, polhist.Forceset.Force1.ForceVec.Z });
@@ -548,7 +540,6 @@ namespace LibraLib
                                 {
                                     writer.SetInt32("Actual_ForceSet_F2_Anchor_Id", i, polhist.Forceset.Force2.Anchor.Id);
                                     writer.SetString("Actual_ForceSet_F2_Anchor_Name", i, polhist.Forceset.Force2.Anchor.Name);
-                                    var NumericPos_Anchor = polhist.Forceset.Force2.AnchorPoint;
                                     writer.SetDoubleArray("Actual_ForceSet_F2_Coord", i, new double[] { polhist.Forceset.Force2.AnchorPoint.X, polhist.Forceset.Force2.AnchorPoint.Y, polhist.Forceset.Force2.AnchorPoint.Z });
                                 }
                                 writer.SetDoubleArray("Actual_ForceSet_F2_Vector", i, new double[] { polhist.Forceset.Force2.ForceVec.X, polhist.Forceset.Force2.ForceVec.Y, polhist.Forceset.Force2.ForceVec.Z });
@@ -562,7 +553,6 @@ namespace LibraLib
                                 {
                                     writer.SetInt32("Actual_ForceSet_F3_Anchor_Id", i, polhist.Forceset.Force3.Anchor.Id);
                                     writer.SetString("Actual_ForceSet_F3_Anchor_Name", i, polhist.Forceset.Force3.Anchor.Name);
-                                    var NumericPos_Anchor = polhist.Forceset.Force3.AnchorPoint;
                                     writer.SetDoubleArray("Actual_ForceSet_F3_Coord", i, new double[] { polhist.Forceset.Force3.AnchorPoint.X, polhist.Forceset.Force3.AnchorPoint.Y, polhist.Forceset.Force3.AnchorPoint.Z });
                                 }
                                 writer.SetDoubleArray("Actual_ForceSet_F3_Vector", i, new double[] { polhist.Forceset.Force3.ForceVec.X, polhist.Forceset.Force3.ForceVec.Y, polhist.Forceset.Force3.ForceVec.Z });
@@ -1176,29 +1166,29 @@ namespace LibraLib
 
                             try
                             {
-                                Force newForce = new Force(forceF1Id,
+                                monomialForce = new Force(forceF1Id,
                                 forceF1Vec,
                                 new Node(forceAnchorF1id, forceAnchorF1Coord) { Name = forceAnchorF1name },
                                 forceF1isPushing)
-                                { Name = forceF1name }; monomialForce = newForce;
+                                { Name = forceF1name };
                             }
                             catch { }
                             try
                             {
-                                Force newForce = new Force(forceF2Id,
+                                binomialForce = new Force(forceF2Id,
                                 forceF2Vec,
                                 new Node(forceAnchorF2id, forceAnchorF2Coord) { Name = forceAnchorF2name },
                                 forceF2isPushing)
-                                { Name = forceF2name }; binomialForce = newForce;
+                                { Name = forceF2name };
                             }
                             catch { }
                             try
                             {
-                                Force newForce = new Force(forceF3Id,
+                                trinomialForce = new Force(forceF3Id,
                                 forceF3Vec,
                                 new Node(forceAnchorF3id, forceAnchorF3Coord) { Name = forceAnchorF3name },
                                 forceF3isPushing)
-                                { Name = forceF3name }; trinomialForce = newForce;
+                                { Name = forceF3name };
                             }
                             catch { }
 
@@ -1482,29 +1472,29 @@ namespace LibraLib
 
                         try
                         {
-                            Force newForce = new Force(actualforceF1Id,
+                            actualmonomialForce = new Force(actualforceF1Id,
                             actualforceF1Vec,
                             new Node(actualforceAnchorF1id, actualforceAnchorF1Coord) { Name = actualforceAnchorF1name },
                             actualforceF1isPushing)
-                            { Name = actualforceF1name }; actualmonomialForce = newForce;
+                            { Name = actualforceF1name };
                         }
                         catch { }
                         try
                         {
-                            Force newForce = new Force(actualforceF2Id,
+                            actualbinomialForce = new Force(actualforceF2Id,
                             actualforceF2Vec,
                             new Node(actualforceAnchorF2id, actualforceAnchorF2Coord) { Name = actualforceAnchorF2name },
                             actualforceF2isPushing)
-                            { Name = actualforceF2name }; actualbinomialForce = newForce;
+                            { Name = actualforceF2name };
                         }
                         catch { }
                         try
                         {
-                            Force newForce = new Force(actualforceF3Id,
+                            actualtrinomialForce = new Force(actualforceF3Id,
                             actualforceF3Vec,
                             new Node(actualforceAnchorF3id, actualforceAnchorF3Coord) { Name = actualforceAnchorF3name },
                             actualforceF3isPushing)
-                            { Name = actualforceF3name }; actualtrinomialForce = newForce;
+                            { Name = actualforceF3name };
                         }
                         catch { }
 
@@ -1554,11 +1544,11 @@ namespace LibraLib
             var newForcesHistory = new Dictionary<int, GeometryLib.Vector[]>();
             if (reader.ItemExists("ForcesHistoryCount"))
             {
-                int ForceCoord3dTransformationsCounter = reader.GetInt32("ForcesHistoryCount");
+                int forcesHistoryCount = reader.GetInt32("ForcesHistoryCount");
 
-                if (ForceCoord3dTransformationsCounter > 0)
+                if (forcesHistoryCount > 0)
                 {
-                    for (int i = 0; i < ForceCoord3dTransformationsCounter; i++)
+                    for (int i = 0; i < forcesHistoryCount; i++)
                     {
                         // The vector count comes from the parent chunk and the vectors from the
                         // child chunk with the same index, matching the layout produced by Write.
