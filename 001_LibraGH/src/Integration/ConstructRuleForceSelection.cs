@@ -56,11 +56,11 @@ namespace LibraGH.Integration
                 foreach (var name in Enum.GetNames(typeof(ForceSelectionRule)))
                 {
                     // skip force selection rules that are not offered in the list
-                    if (name.ToString() != nameof(ForceSelectionRule.Undefined) && name.ToString() != nameof(ForceSelectionRule.ManuallyExplicit)
-                        && name.ToString() != nameof(ForceSelectionRule.ClosestToBoundary) && name.ToString() != nameof(ForceSelectionRule.FurthestToBoundary)
-                        && name.ToString() != nameof(ForceSelectionRule.ProximityToUserSelectedPoint))
+                    if (name != nameof(ForceSelectionRule.Undefined) && name != nameof(ForceSelectionRule.ManuallyExplicit)
+                        && name != nameof(ForceSelectionRule.ClosestToBoundary) && name != nameof(ForceSelectionRule.FurthestToBoundary)
+                        && name != nameof(ForceSelectionRule.ProximityToUserSelectedPoint))
                     {
-                        list_fSrule.ListItems.Add(new GH_ValueListItem(name.ToString(), count.ToString()));
+                        list_fSrule.ListItems.Add(new GH_ValueListItem(name, count.ToString()));
                         count++;
                     }
                 }
