@@ -248,8 +248,8 @@ namespace LibraGH.Integration
 
             //flip boolean
             List<bool> flip = new List<bool>();
-            if (DA.TryGetList(3, out List<bool> @bool))
-                flip = @bool;
+            if (DA.TryGetList(3, out List<bool> flipIn))
+                flip = flipIn;
 
             // Lists are matched by broadcasting a single value over the longer list: 1 flip with 3
             // rules gives 3 copies of that flip, and no flip gives false for each rule. Unequal
