@@ -56,11 +56,11 @@ namespace LibraGH.Integration
                 foreach (var name in Enum.GetNames(typeof(ForceSelectionRule)))
                 {
                     // skip force selection rules that are not offered in the list
-                    if (name.ToString() != nameof(ForceSelectionRule.Undefined) && name.ToString() != nameof(ForceSelectionRule.ManuallyExplicit)
-                        && name.ToString() != nameof(ForceSelectionRule.ClosestToBoundary) && name.ToString() != nameof(ForceSelectionRule.FurthestToBoundary)
-                        && name.ToString() != nameof(ForceSelectionRule.ProximityToUserSelectedPoint))
+                    if (name != nameof(ForceSelectionRule.Undefined) && name != nameof(ForceSelectionRule.ManuallyExplicit)
+                        && name != nameof(ForceSelectionRule.ClosestToBoundary) && name != nameof(ForceSelectionRule.FurthestToBoundary)
+                        && name != nameof(ForceSelectionRule.ProximityToUserSelectedPoint))
                     {
-                        list_fSrule.ListItems.Add(new GH_ValueListItem(name.ToString(), count.ToString()));
+                        list_fSrule.ListItems.Add(new GH_ValueListItem(name, count.ToString()));
                         count++;
                     }
                 }
@@ -248,8 +248,8 @@ namespace LibraGH.Integration
 
             //flip boolean
             List<bool> flip = new List<bool>();
-            if (DA.TryGetList(3, out List<bool> @bool))
-                flip = @bool;
+            if (DA.TryGetList(3, out List<bool> flipIn))
+                flip = flipIn;
 
             // Lists are matched by broadcasting a single value over the longer list: 1 flip with 3
             // rules gives 3 copies of that flip, and no flip gives false for each rule. Unequal
